@@ -7,7 +7,14 @@ namespace Tormenex.Mobile.Forms
     {
         public static class Backend
         {
-            public const string ApiBaseUrl = "https://admin.backend.example";
+            /// <summary>
+            /// The backend (and game server) base URL, read from TORMENEX_BACKEND_URL at each use.
+            /// </summary>
+            public static string ApiBaseUrl => Environment.GetEnvironmentVariable("TORMENEX_BACKEND_URL") ?? "https://admin.backend.example";
+            /// <summary>
+            /// The file server base URL, read from TORMENEX_FILES_URL at each use.
+            /// </summary>
+            public static string FilesBaseUrl => Environment.GetEnvironmentVariable("TORMENEX_FILES_URL") ?? "https://files.example";
             public const string TenancyName = "Default";
             public const int TenantId = 1;
             public const int PackageFormatVersion = 4;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Web;
 using Akavache;
 using Tormenex.Mobile.Forms.Services.FrontendPlayerAppService.Dto;
-using Tormenex.Mobile.Forms.Services.HttpService;
 
 namespace Tormenex.Mobile.Forms.Services.FrontendPlayerAppService
 {
@@ -34,7 +33,7 @@ namespace Tormenex.Mobile.Forms.Services.FrontendPlayerAppService
 
         public async Task<AuthenticateOutput> Authenticate(string username, string password)
         {
-            var url = "https://admin.game-server.example/api/tokenauth/authenticate";
+            var url = $"{Constants.Backend.ApiBaseUrl}/api/tokenauth/authenticate";
 
             var authenticateInput = new
             {
@@ -50,7 +49,7 @@ namespace Tormenex.Mobile.Forms.Services.FrontendPlayerAppService
 
         public async Task<PlayerProfileDto> GetProfile(string authToken)
         {
-            var url = "https://admin.game-server.example/api/services/app/frontendPlayer/getProfile";
+            var url = $"{Constants.Backend.ApiBaseUrl}/api/services/app/frontendPlayer/getProfile";
 
             // Sets the Bearer token on the shared client's default headers, so every later request
             // also carries it until it is replaced.
@@ -64,7 +63,7 @@ namespace Tormenex.Mobile.Forms.Services.FrontendPlayerAppService
             // The admin API key is read from the secure cache. If it is missing, an empty key is
             // stored and sent.
             var url =
-                "https://admin.game-server.example/api/services/app/frontendPlayer/" +
+                $"{Constants.Backend.ApiBaseUrl}/api/services/app/frontendPlayer/" +
                 $"getAvailableInvestigations" +
                 $"?adminApiKey={HttpUtility.UrlEncode(await BlobCache.Secure.GetOrCreateObject("AdminApiKey", () => "") ?? "")}";
 
@@ -75,7 +74,7 @@ namespace Tormenex.Mobile.Forms.Services.FrontendPlayerAppService
         public async Task<InvestigationDefinitionPackageDto> GetLatestInvestigationPackage(Guid investigationId)
         {
             var url =
-                "https://admin.game-server.example/api" +
+                $"{Constants.Backend.ApiBaseUrl}/api" +
                 $"/services/app/frontendPlayer" +
                 $"/getLatestInvestigationPackage" +
                 $"?investigationId={HttpUtility.UrlEncode($"{investigationId}")}" +
@@ -100,7 +99,7 @@ namespace Tormenex.Mobile.Forms.Services.FrontendPlayerAppService
                 await
                     _httpServiceClient
                         .Post<AbpResponseWrapper<SendGameResultsOutput>>(
-                            new Uri("https://admin.game-server.example/api/services/app/frontendPlayer/sendGameResults"), input);
+                            new Uri($"{Constants.Backend.ApiBaseUrl}/api/services/app/frontendPlayer/sendGameResults"), input);
             return responseWrapperResult.Result;
         }
 
@@ -109,7 +108,7 @@ namespace Tormenex.Mobile.Forms.Services.FrontendPlayerAppService
             // The ticket password travels in the query string, URL-encoded. UrlEncode returns null
             // for null input, so a missing value is sent empty.
             var url =
-                "https://admin.game-server.example/api/services/app/frontendPlayer/getTicketDetails" +
+                $"{Constants.Backend.ApiBaseUrl}/api/services/app/frontendPlayer/getTicketDetails" +
                 $"?ticketIdentifier={HttpUtility.UrlEncode(input.TicketIdentifier)}" +
                 $"&ticketPassword={HttpUtility.UrlEncode(input.TicketPassword)}";
 

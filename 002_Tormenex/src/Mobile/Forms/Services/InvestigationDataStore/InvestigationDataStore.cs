@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Net.Http;
 using System.Threading;
@@ -102,7 +103,7 @@ namespace Tormenex.Mobile.Forms.Services.InvestigationDataStore
             // A fresh GUID name keeps concurrent or repeated downloads from sharing a temporary
             // file.
             var tmpFilePath = Path.Combine(FileSystem.CacheDirectory, Guid.NewGuid().ToString());
-            var sourceDownloadFileUrl = $"https://files.example/api/file/download?id={HttpUtility.UrlEncode(investigationPackageInfo.FileId.ToString())}";
+            var sourceDownloadFileUrl = $"{Constants.Backend.FilesBaseUrl}/api/file/download?id={HttpUtility.UrlEncode(investigationPackageInfo.FileId.ToString())}";
             var targetDirectory = GetInvestigationLocalPackagesDirectory();
             Directory.CreateDirectory(targetDirectory);
             // ResponseHeadersRead lets the body stream in chunks so progress can be reported while
