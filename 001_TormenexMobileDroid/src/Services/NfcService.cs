@@ -38,8 +38,7 @@ namespace Tormenex.Mobile.Droid.Services
 
         public Task Abort()
         {
-            if (_cts != null)
-                _cts.Cancel();
+            try { _cts?.Cancel(); } catch (ObjectDisposedException) { } // a finished Listen() has disposed it
             
             return Task.CompletedTask;
         }

@@ -22,6 +22,46 @@ namespace Tormenex.Mobile.Forms
         {
         }
 
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<Views.StartupPage>();
+            containerRegistry.RegisterForNavigation<Views.MainPage>();
+            containerRegistry.RegisterForNavigation<Views.LoginPage>();
+            containerRegistry.RegisterForNavigation<Views.InvestigationDetailPage>();
+            containerRegistry.RegisterForNavigation<Views.GameScenePage>();
+            containerRegistry.RegisterForNavigation<Views.GuestGameSessionPage>();
+            containerRegistry.RegisterForNavigation<Views.WebViewPage>();
+            containerRegistry.RegisterForNavigation<Views.ScanCodePage>();
+            containerRegistry.RegisterForNavigation<Views.TextInputPage>();
+            containerRegistry.RegisterForNavigation<Views.CommonDialogPage>();
+            containerRegistry.RegisterForNavigation<Views.UnlockableObjectPasswordPage>();
+            containerRegistry.RegisterForNavigation<Views.BodyPartPickerPage>();
+            containerRegistry.RegisterForNavigation<Views.BodyPartAspectPickerPage>();
+            containerRegistry.RegisterForNavigation<Views.ScenePositionMapPage>();
+            containerRegistry.RegisterForNavigation<Views.MultiplayerServerInfoPage>();
+
+            // One tracker, resolved both as itself (OnInitialized) and as IExceptionTracker.
+            var appCenterService = new AppCenterService();
+            containerRegistry.RegisterInstance(appCenterService);
+            containerRegistry.RegisterInstance<IExceptionTracker>(appCenterService);
+            containerRegistry.RegisterSingleton<IGameService, GameService>();
+            containerRegistry.RegisterSingleton<Services.UserInvestigation.IUserInvestigationService, Services.UserInvestigation.SecureStorageUserInvestigationService>();
+            containerRegistry.RegisterSingleton<UserAuthentication>();
+            containerRegistry.RegisterSingleton<Services.TeamPlayerAuthentication.TeamPlayerAuthentication>();
+            containerRegistry.RegisterSingleton<Services.InvestigationDataStore.InvestigationDataStore>();
+            containerRegistry.RegisterSingleton<HttpServiceClient>();
+            containerRegistry.RegisterSingleton<Services.FrontendPlayerAppService.FrontendPlayerAppServiceClient>();
+            containerRegistry.RegisterSingleton<EmbedIOLocalHttpServer>();
+            containerRegistry.RegisterSingleton<GameLogicWebSocketModule>();
+            containerRegistry.RegisterSingleton<Services.EmbedIO.Tasks.InstallInvestigationPackageTask>();
+            containerRegistry.RegisterSingleton<Services.EmbedIO.Tasks.StartSceneTask>();
+            containerRegistry.RegisterSingleton<Services.Multiplayer.MultiplayerServer>();
+            containerRegistry.RegisterSingleton<Services.Multiplayer.MultiplayerClient>();
+            containerRegistry.RegisterSingleton<ModelConverter>();
+            containerRegistry.RegisterSingleton<LocalFileIdToPath>();
+        }
+
         protected override void OnInitialized()
         {
             InitializeComponent();

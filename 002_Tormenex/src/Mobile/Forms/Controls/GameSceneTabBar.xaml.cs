@@ -7,6 +7,15 @@ namespace Tormenex.Mobile.Forms.Controls
 {
     public partial class GameSceneTabBar : Grid
     {
+		/// <summary>
+		/// -1 means no tab is selected; the callback runs only when the stored index actually
+		/// changes.
+		/// </summary>
+		public static readonly BindableProperty SelectedIndexProperty = BindableProperty.Create("SelectedIndex", typeof(int), typeof(GameSceneTabBar), -1, BindingMode.OneWay, null, (BindableObject sender, object oldVal, object newVal) => {
+			((GameSceneTabBar)sender).OnSelectedIndexChanged();
+		});
+		public static readonly BindableProperty SelectedIndexChangedCommandProperty = BindableProperty.Create("SelectedIndexChangedCommand", typeof(ICommand), typeof(GameSceneTabBar), null);
+
         public event EventHandler<int> SelectedIndexChanged;
 
         public int SelectedIndex
@@ -19,7 +28,6 @@ namespace Tormenex.Mobile.Forms.Controls
                 if (SelectedIndex == value) return;
 
                 SetValue(SelectedIndexProperty, value);
-                OnSelectedIndexChanged();
 
                 OnPropertyChanged(nameof(SelectedIndex));
             }

@@ -4,7 +4,6 @@ using Akavache;
 using Xamarin.Essentials;
 using Prism.AppModel;
 using Prism.Mvvm;
-using Tormenex.Mobile.Forms.Helpers;
 using System.Threading.Tasks;
 using System.Reactive.Linq;
 using Tormenex.Mobile.Forms.Services.ExceptionTracker;

@@ -13,7 +13,7 @@ using System.Threading.Tasks;
 
 namespace Tormenex.Mobile.Forms.ViewModels
 {
-    public class BodyPartPickerPageViewModel : INavigationAware, INotifyPropertyChanged
+    public class BodyPartPickerPageViewModel : INavigationAware, IInitialize, INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 

@@ -8,7 +8,6 @@ using Prism.Commands;
 using Prism.Navigation;
 using Rg.Plugins.Popup.Extensions;
 using Tormenex.Manager.Game.InvestigationDefinitionPackages.Dto.JsonDefinition;
-using Tormenex.Mobile.Forms.Models;
 using Tormenex.Mobile.Forms.Navigation;
 using Tormenex.Mobile.Forms.Services;
 using Tormenex.Mobile.Forms.Services.ExceptionTracker;

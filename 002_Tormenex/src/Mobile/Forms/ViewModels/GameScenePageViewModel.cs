@@ -4,12 +4,10 @@ using Prism.Navigation;
 using Prism.Services;
 using Tormenex.Manager.Game.InvestigationDefinitionPackages.Dto.JsonDefinition;
 using Tormenex.Mobile.Forms.Navigation;
-using Tormenex.Mobile.Forms.Repositories;
 using Tormenex.Mobile.Forms.Services.ExceptionTracker;
 using Tormenex.Mobile.Forms.Services.FrontendPlayerAppService.Dto;
 using Tormenex.Mobile.Forms.Services.GameLogic;
 using Tormenex.Mobile.Forms.Services.Multiplayer;
-using Tormenex.Mobile.Forms.Services.Version;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -634,7 +632,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
 
                     // Only a successful end leaves the page; any other result keeps the player in
                     // the scene.
-                    if (endSceneResult == EndSceneResult.Success)
+                    if (endSceneResult == EndSceneResult.Ok)
                     {
                         await _navigationService.GoBackAsync(
                             new InvestigationDetailPageViewModel.Input()

@@ -5,6 +5,7 @@ using Prism.Services;
 using Tormenex.Manager.Game.InvestigationDefinitionPackages.Dto.JsonDefinition;
 using Tormenex.Mobile.Forms.Services.ExceptionTracker;
 using Tormenex.Mobile.Forms.Services.GameLogic;
+using Tormenex.Mobile.Forms.Navigation;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -651,7 +651,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
                     return;
                 }
 
-                if (result == BeginSceneResult.Success)
+                if (result == BeginSceneResult.Ok)
                 {
                     var scene = InvestigationDefinition.Chapters.SelectMany(o => o.Scenes).FirstOrDefault(o => o.Id == sceneListItem.Id);
                     var input = new GameScenePageViewModel.Input

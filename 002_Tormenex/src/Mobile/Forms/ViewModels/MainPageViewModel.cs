@@ -4,8 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using PropertyChanged;
-using Tormenex.Mobile.Forms.Helper;
-using Tormenex.Mobile.Forms.Models;
 using Tormenex.Mobile.Forms.Navigation;
 using Tormenex.Mobile.Forms.Services.ExceptionTracker;
 using Tormenex.Mobile.Forms.Services.FrontendPlayerAppService;

@@ -1,6 +1,5 @@
 using Rg.Plugins.Popup.Pages;
 using Tormenex.Mobile.Forms.ViewModels;
-using Tormenex.Mobile.Forms.ViewModels.Utils;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,7 +1,6 @@
 using Prism.Navigation;
 using Tormenex.Mobile.Forms.Services.GameLogic;
 using Tormenex.Mobile.Forms.ViewModels;
-using Tormenex.Mobile.Forms.Views.Game;
 using Xamarin.Forms;
 
 namespace Tormenex.Mobile.Forms.Controls.GameSceneScreens

@@ -987,13 +987,13 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
                                 // The distance is in kilometres, so Radius must be given in
                                 // kilometres as well.
                                 var distance = location.CalculateDistance(
-                                    o.GeolocalizedInvestigationClue.Latitude.Value,
-                                    o.GeolocalizedInvestigationClue.Longitude.Value,
+                                    (double)o.GeolocalizedInvestigationClue.Latitude.Value,
+                                    (double)o.GeolocalizedInvestigationClue.Longitude.Value,
                                     DistanceUnits.Kilometers);
 
                                 return o.GeolocalizedInvestigationClue.TriggerOnExit
-                                    ? (distance >= o.GeolocalizedInvestigationClue.Radius.Value)
-                                    : (distance <= o.GeolocalizedInvestigationClue.Radius.Value);
+                                    ? (distance >= (double)o.GeolocalizedInvestigationClue.Radius.Value)
+                                    : (distance <= (double)o.GeolocalizedInvestigationClue.Radius.Value);
                             }
 
                             return false;

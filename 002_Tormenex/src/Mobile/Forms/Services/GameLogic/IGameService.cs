@@ -48,7 +48,7 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
 
         Task ResumeScene();
 
-        Task<EndSceneResult> EndScene(string scanCode, bool isHashed);
+        Task<EndSceneResult> EndScene(string scanCode = null, bool isHashed = false);
 
         Task<TimeSpan> GetRemainingTime();
 

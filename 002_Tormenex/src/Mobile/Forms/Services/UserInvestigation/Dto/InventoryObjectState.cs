@@ -1,5 +1,4 @@
 using System;
-using Tormenex.Mobile.Forms.Services.UserInvestigation.Interfaces;
 
 namespace Tormenex.Mobile.Forms.Services.UserInvestigation.Dto
 {
