@@ -43,13 +43,16 @@ namespace Xamarin.Forms.Platform.Android
             get { lock (s_lock) return s_pending.ToArray(); }
         }
 
-        // The next dialog shown, in arrival order (each dialog is handed out once).
+        // The next dialog shown and still open, in arrival order (each dialog is handed out once).
         public static async Task<HostDialog> NextDialogAsync(TimeSpan timeout)
         {
             using var cts = new CancellationTokenSource(timeout);
             try
             {
-                return await s_dialogs.Reader.ReadAsync(cts.Token);
+                HostDialog dialog;
+                // A dialog answered before anyone asked for it is gone from the screen.
+                while ((dialog = await s_dialogs.Reader.ReadAsync(cts.Token)).IsAnswered) { }
+                return dialog;
             }
             catch (OperationCanceledException)
             {
