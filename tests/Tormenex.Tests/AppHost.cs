@@ -2,6 +2,8 @@ using Prism.Ioc;
 using Prism.Navigation;
 using Tormenex.Mobile.Droid;
 using Tormenex.Mobile.Forms;
+using Tormenex.Mobile.Forms.ViewModels;
+using Tormenex.Mobile.Forms.Views;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
@@ -42,7 +44,7 @@ namespace Tormenex.Tests
             Activity.PerformCreate(null);
             Activity.PerformStart();
             Activity.PerformResume();
-            await WaitForPageAsync<Mobile.Forms.Views.MainPage>();
+            await WaitForPageAsync<MainPage>();
         }
 
         /// <summary>Runs on the app's main thread, as a tap would.</summary>
@@ -52,13 +54,7 @@ namespace Tormenex.Tests
 
         public static async Task<TPage> WaitForPageAsync<TPage>() where TPage : Page
         {
-            var until = DateTime.UtcNow + Timeout;
-            while (!(HostScreen.CurrentPage is TPage))
-            {
-                if (DateTime.UtcNow > until)
-                    throw new TimeoutException($"{typeof(TPage).Name} not shown; {HostScreen.CurrentPage?.GetType().Name} is.");
-                await Task.Delay(20);
-            }
+            await WaitUntilAsync(() => HostScreen.CurrentPage is TPage && HostScreen.CurrentPage.BindingContext != null);
             return (TPage)HostScreen.CurrentPage;
         }
 
@@ -74,6 +70,51 @@ namespace Tormenex.Tests
             return dialog;
         }
 
+        /// <summary>
+        /// Identifies on MainPage with a ticket number and its secret code, typed as the player does
+        /// (JOUER, "Saisie manuelle", then the two text inputs).
+        /// </summary>
+        public static async Task TypeTicketAsync(string ticket, string secret)
+        {
+            var main = (MainPageViewModel)(await WaitForPageAsync<MainPage>()).BindingContext;
+            await OnMainAsync(() => main.StartGameCommand.Execute());
+            await AnswerNextDialogAsync("Saisie manuelle");
+            foreach (var text in new[] { ticket, secret })
+            {
+                var input = await WaitForViewModelAsync<TextInputPage, TextInputPageViewModel>();
+                await OnMainAsync(() =>
+                {
+                    input.Text = text;
+                    input.ValidateCommand.Execute();
+                });
+                await WaitUntilAsync(() => HostScreen.CurrentPage?.BindingContext != input);
+            }
+        }
+
+        /// <summary>Opens the sample investigation from ticket T-0001, installed (installing it if needed).</summary>
+        public static async Task<InvestigationDetailPageViewModel> OpenInstalledSampleAsync()
+        {
+            await ResetAsync();
+            await TypeTicketAsync("T-0001", "4821");
+            var detail = await WaitForViewModelAsync<InvestigationDetailPage, InvestigationDetailPageViewModel>();
+            await WaitUntilAsync(() => detail.IsInstalled != null);
+            if (detail.IsInstalled == false)
+                await OnMainAsync(() => detail.InstallInvestigationCommand.Execute());
+            await WaitUntilAsync(() => detail.IsInstalled == true && detail.Chapters != null);
+            return detail;
+        }
+
+        public static async Task WaitUntilAsync(Func<bool> condition)
+        {
+            var until = DateTime.UtcNow + Timeout;
+            while (!condition())
+            {
+                if (DateTime.UtcNow > until)
+                    throw new TimeoutException("Condition not met in time.");
+                await Task.Delay(20);
+            }
+        }
+
         /// <summary>Back to the home page with no dialog left open, as after a fresh start.</summary>
         public static async Task ResetAsync()
         {
@@ -82,7 +123,7 @@ namespace Tormenex.Tests
                 dialog.Answer(null);
             var result = await OnMainAsync(() => Resolve<INavigationService>().NavigateAsync("/NavigationPage/MainPage"));
             Assert.True(result.Success, result.Exception?.ToString());
-            await WaitForPageAsync<Mobile.Forms.Views.MainPage>();
+            await WaitForPageAsync<MainPage>();
         }
     }
 }
