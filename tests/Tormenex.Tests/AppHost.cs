@@ -28,6 +28,9 @@ namespace Tormenex.Tests
 
         public static App App => (App)Application.Current;
 
+        /// <summary>The page the start ended on.</summary>
+        public static Page StartPage { get; private set; }
+
         public static Task EnsureStartedAsync() => s_started.Value;
 
         public static T Resolve<T>() => App.Container.Resolve<T>();
@@ -44,7 +47,7 @@ namespace Tormenex.Tests
             Activity.PerformCreate(null);
             Activity.PerformStart();
             Activity.PerformResume();
-            await WaitForPageAsync<MainPage>();
+            StartPage = await WaitForPageAsync<MainPage>();
         }
 
         /// <summary>Runs on the app's main thread, as a tap would.</summary>

@@ -13,11 +13,9 @@ namespace Tormenex.Tests
         {
             await AppHost.EnsureStartedAsync();
 
-            var lines = HostScreen.Lines;
-            Assert.Equal("page: StartupPage", lines.First(l => l.StartsWith("page:")));
-            Assert.Contains("page: MainPage", lines);
-            var page = await AppHost.WaitForPageAsync<MainPage>();
-            Assert.IsType<MainPageViewModel>(page.BindingContext);
+            var pages = HostScreen.Lines.Where(l => l.StartsWith("page:")).Take(2);
+            Assert.Equal(new[] { "page: StartupPage", "page: MainPage" }, pages);
+            Assert.IsType<MainPageViewModel>(AppHost.StartPage.BindingContext);
             Assert.IsType<NavigationPage>(Application.Current.MainPage);
         }
     }
