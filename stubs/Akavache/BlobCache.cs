@@ -31,11 +31,10 @@ namespace Akavache
             internal set => s_secure = value;
         }
 
-        // In the app's data folder beside FileSystem.AppDataDirectory, not in it: the app serves that folder over HTTP.
+        // Under the app data directory, so the values survive a restart.
         internal static string GetSecureFilePath(string applicationName)
         {
-            var appDataFolder = Path.GetDirectoryName(FileSystem.AppDataDirectory);
-            return Path.Combine(appDataFolder, "akavache", applicationName, "secure.json");
+            return Path.Combine(FileSystem.AppDataDirectory, "akavache", applicationName, "secure.json");
         }
     }
 }

@@ -317,6 +317,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
                     // The scene is paused only on this exit path, so time does not run out while
                     // the player is on the detail page.
                     _gameService.PauseScene();
+                    _multiplayerServer.Stop();
 
                     // Every tab is told to disappear, so the inventory tab drops its
                     // InventoryChanged subscription even if it was the active tab.
@@ -375,6 +376,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
 
                     _eventAggregator.GetEvent<SceneCompletionPercentChangedEvent>().Subscribe(_gameService_SceneCompletionPercentChanged);
                     _eventAggregator.GetEvent<RemainingTimeChangedEvent>().Subscribe(_gameService_RemainingTimeChanged);
+                    _multiplayerServer.Start();
 
                     // Only the first initialization picks the analysis tab (index 2); a later
                     // InitializeAsync keeps whatever tab the player was on.

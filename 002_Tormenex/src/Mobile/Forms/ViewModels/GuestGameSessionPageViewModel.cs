@@ -143,6 +143,8 @@ namespace Tormenex.Mobile.Forms.ViewModels
 
             // Replaced on each arrival; OnNavigatedFrom cancels the previous one.
             _cts = new CancellationTokenSource();
+            SendToWebViewLoop(_cts.Token);
+            _ = _multiplayerClient.Listen(OnMessageReceived, _cts.Token);
 
             if(parameters.As<Input>(out var input))
             {
