@@ -1,3 +1,6 @@
+using System.Net.WebSockets;
+using System.Text;
+using Newtonsoft.Json.Linq;
 using Prism.Ioc;
 using Prism.Navigation;
 using Tormenex.Mobile.Droid;
@@ -116,6 +119,38 @@ namespace Tormenex.Tests
                     throw new TimeoutException("Condition not met in time.");
                 await Task.Delay(20);
             }
+        }
+
+        // The app starts its server without waiting (OnStart/OnResume), so a client tries again for a while.
+        public static async Task<ClientWebSocket> ConnectWebAppAsync()
+        {
+            for (var until = DateTime.UtcNow + Timeout; ; await Task.Delay(50))
+            {
+                var socket = new ClientWebSocket();
+                try
+                {
+                    await socket.ConnectAsync(new Uri("ws://127.0.0.1:59002/ws"), CancellationToken.None);
+                    return socket;
+                }
+                catch (WebSocketException) when (DateTime.UtcNow < until)
+                {
+                    socket.Dispose();
+                }
+            }
+        }
+
+        public static async Task<JObject> ReceiveJsonAsync(ClientWebSocket socket)
+        {
+            using var timeout = new CancellationTokenSource(Timeout);
+            var buffer = new byte[65536];
+            var text = new StringBuilder();
+            WebSocketReceiveResult result;
+            do
+            {
+                result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), timeout.Token);
+                text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
+            } while (!result.EndOfMessage);
+            return JObject.Parse(text.ToString());
         }
 
         /// <summary>Back to the home page with no dialog left open, as after a fresh start.</summary>

@@ -83,7 +83,7 @@ namespace Tormenex.Tests
         public async Task WebSocketClientReceivesInstallProgressAndLogPushesOfTasksInvokedOverHttp()
         {
             await AppHost.ResetAsync();
-            using var socket = await ConnectAsync();
+            using var socket = await AppHost.ConnectWebAppAsync();
 
             var (status, body) = await InvokeAsync("installInvestigationPackageTask", "Execute", SampleId);
             Assert.Equal(HttpStatusCode.OK, status);
@@ -91,7 +91,7 @@ namespace Tormenex.Tests
             var progress = new List<decimal>();
             while (progress.Count == 0 || progress[^1] < 1)
             {
-                var message = await ReceiveAsync(socket);
+                var message = await AppHost.ReceiveJsonAsync(socket);
                 Assert.Equal("InvestigationPackageInstallationProgress", (string)message["o"]);
                 progress.Add((decimal)message["d"]);
             }
@@ -100,7 +100,7 @@ namespace Tormenex.Tests
 
             await InvokeAsync("gameService", "LoadInvestigation", SampleId, "7e000000-0000-0000-0000-000000000001", "Alice Martin", "Les Limiers");
             await InvokeAsync("startSceneTask", "GameService_LogChanged");
-            var log = await ReceiveAsync(socket);
+            var log = await AppHost.ReceiveJsonAsync(socket);
             Assert.Equal("LogChanged", (string)log["o"]);
             Assert.Equal(JTokenType.Array, log["d"].Type);
         }
@@ -109,14 +109,14 @@ namespace Tormenex.Tests
         public async Task ServerStopsWhileTheAppSleepsAndServesAgainWithItsWebSocketOnResume()
         {
             await AppHost.ResetAsync();
-            using var before = await ConnectAsync();
+            using var before = await AppHost.ConnectWebAppAsync();
 
             AppHost.Activity.PerformPause();
             AppHost.Activity.PerformStop();
             try
             {
                 await Assert.ThrowsAsync<HttpRequestException>(() => s_http.GetAsync("/_resources/reactjs/index.html"));
-                await Assert.ThrowsAsync<WebSocketException>(() => ReceiveAsync(before));
+                await Assert.ThrowsAsync<WebSocketException>(() => AppHost.ReceiveJsonAsync(before));
             }
             finally
             {
@@ -124,41 +124,9 @@ namespace Tormenex.Tests
                 AppHost.Activity.PerformResume();
             }
 
-            using var after = await ConnectAsync();
+            using var after = await AppHost.ConnectWebAppAsync();
             await InvokeAsync("installInvestigationPackageTask", "Execute", SampleId);
-            Assert.Equal("InvestigationPackageInstallationProgress", (string)(await ReceiveAsync(after))["o"]);
-        }
-
-        // The app starts its server without waiting (OnStart/OnResume), so a client tries again for a while.
-        static async Task<ClientWebSocket> ConnectAsync()
-        {
-            for (var until = DateTime.UtcNow + AppHost.Timeout; ; await Task.Delay(50))
-            {
-                var socket = new ClientWebSocket();
-                try
-                {
-                    await socket.ConnectAsync(new Uri("ws://127.0.0.1:59002/ws"), CancellationToken.None);
-                    return socket;
-                }
-                catch (WebSocketException) when (DateTime.UtcNow < until)
-                {
-                    socket.Dispose();
-                }
-            }
-        }
-
-        static async Task<JObject> ReceiveAsync(ClientWebSocket socket)
-        {
-            using var timeout = new CancellationTokenSource(AppHost.Timeout);
-            var buffer = new byte[65536];
-            var text = new StringBuilder();
-            WebSocketReceiveResult result;
-            do
-            {
-                result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), timeout.Token);
-                text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
-            } while (!result.EndOfMessage);
-            return JObject.Parse(text.ToString());
+            Assert.Equal("InvestigationPackageInstallationProgress", (string)(await AppHost.ReceiveJsonAsync(after))["o"]);
         }
 
         [Fact]

@@ -42,14 +42,14 @@ namespace Tormenex.Tests
             var guestGame = AppHost.Resolve<GameService>();
             var hostGame = AppHost.Resolve<IGameService>();
             Assert.NotSame(hostGame, guestGame);
-            using var web = await ConnectWebAppAsync();
+            using var web = await AppHost.ConnectWebAppAsync();
             var guest = new MultiplayerClient(AppHost.Resolve<IExceptionTracker>(),
                 AppHost.Resolve<GameLogicWebSocketModule>(), guestGame, AppHost.Resolve<StartSceneTask>());
             var listening = guest.Listen((message, type, origin) => { }, stop.Token);
             try
             {
                 // Once the guest has loaded the host's state it refreshes the web app (StartSceneTask).
-                while ((string)(await ReceiveAsync(web))["o"] != "LogChanged") { }
+                while ((string)(await AppHost.ReceiveJsonAsync(web))["o"] != "LogChanged") { }
                 var scenes = await guestGame.GetInvestigationScenes();
                 Assert.Equal("Enquête en cours", scenes.First().Scenes.First().StateText);
                 Assert.Equal(JsonConvert.SerializeObject(await hostGame.GetInvestigationScenes()), JsonConvert.SerializeObject(scenes));
@@ -198,26 +198,5 @@ namespace Tormenex.Tests
 
         static IEnumerable<Element> Descendants(Element element)
             => ((IElementController)element).LogicalChildren.SelectMany(child => Descendants(child).Prepend(child));
-
-        static async Task<ClientWebSocket> ConnectWebAppAsync()
-        {
-            var socket = new ClientWebSocket();
-            await socket.ConnectAsync(new Uri("ws://127.0.0.1:59002/ws"), CancellationToken.None);
-            return socket;
-        }
-
-        static async Task<JObject> ReceiveAsync(ClientWebSocket socket)
-        {
-            using var timeout = new CancellationTokenSource(AppHost.Timeout);
-            var buffer = new byte[65536];
-            var text = new StringBuilder();
-            WebSocketReceiveResult result;
-            do
-            {
-                result = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), timeout.Token);
-                text.Append(Encoding.UTF8.GetString(buffer, 0, result.Count));
-            } while (!result.EndOfMessage);
-            return JObject.Parse(text.ToString());
-        }
     }
 }
