@@ -162,6 +162,12 @@ namespace Tormenex.Tests
             var result = await OnMainAsync(() => Resolve<INavigationService>().NavigateAsync("/NavigationPage/MainPage"));
             Assert.True(result.Success, result.Exception?.ToString());
             await WaitForPageAsync<MainPage>();
+            // Leaving a scene this way skips its page's teardown: stop its clocks and broadcast as the back arrow does.
+            await OnMainAsync(() =>
+            {
+                Resolve<Mobile.Forms.Services.GameLogic.IGameService>().PauseScene();
+                Resolve<Mobile.Forms.Services.Multiplayer.MultiplayerServer>().Stop();
+            });
         }
     }
 }
