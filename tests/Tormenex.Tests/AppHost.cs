@@ -85,16 +85,44 @@ namespace Tormenex.Tests
             var main = (MainPageViewModel)(await WaitForPageAsync<MainPage>()).BindingContext;
             await OnMainAsync(() => main.StartGameCommand.Execute());
             await AnswerNextDialogAsync("Saisie manuelle");
-            foreach (var text in new[] { ticket, secret })
+            await TypeAsync(ticket);
+            await TypeAsync(secret);
+        }
+
+        /// <summary>Types a text on the open TextInputPage and validates it.</summary>
+        public static async Task TypeAsync(string text)
+        {
+            var input = await WaitForViewModelAsync<TextInputPage, TextInputPageViewModel>();
+            await OnMainAsync(() =>
             {
-                var input = await WaitForViewModelAsync<TextInputPage, TextInputPageViewModel>();
-                await OnMainAsync(() =>
-                {
-                    input.Text = text;
-                    input.ValidateCommand.Execute();
-                });
-                await WaitUntilAsync(() => HostScreen.CurrentPage?.BindingContext != input);
-            }
+                input.Text = text;
+                input.ValidateCommand.Execute();
+            });
+            await WaitUntilAsync(() => HostScreen.CurrentPage?.BindingContext != input);
+        }
+
+        /// <summary>
+        /// The camera's part on the open ScanCodePage: once it scans, each text is handed from the camera's
+        /// own thread, one frame after another.
+        /// </summary>
+        public static async Task ScanAsync(params string[] texts)
+        {
+            var scanner = (await WaitForPageAsync<ScanCodePage>()).FindByName<ZXing.Net.Mobile.Forms.ZXingScannerView>("ZXingScannerView");
+            await WaitUntilAsync(() => scanner.IsScanning);
+            await Task.Run(() =>
+            {
+                foreach (var text in texts)
+                    scanner.RaiseScanResult(new ZXing.Result(text, null, null, ZXing.BarcodeFormat.QR_CODE));
+            });
+        }
+
+        /// <summary>The sample from ticket T-0001 with its progress cleared by the detail page's reset.</summary>
+        public static async Task<InvestigationDetailPageViewModel> OpenFreshSampleAsync()
+        {
+            var detail = await OpenInstalledSampleAsync();
+            await OnMainAsync(() => detail.ResetCommand.Execute());
+            await AnswerNextDialogAsync("OK");
+            return detail;
         }
 
         /// <summary>Opens the sample investigation from ticket T-0001, installed (installing it if needed).</summary>

@@ -73,7 +73,7 @@ namespace Tormenex.Tests
             var scan = await AppHost.WaitForViewModelAsync<ScanCodePage, ScanCodePageViewModel>();
             Assert.Equal("Scannez votre billet", scan.Title);
             var other = AliceTicketQr.Replace(AliceId, "7e000000-0000-0000-0000-000000000002").Replace("Alice", "Bruno");
-            await ScanAsync(AliceTicketQr, other);
+            await AppHost.ScanAsync(AliceTicketQr, other);
 
             var detail = await AppHost.WaitForViewModelAsync<InvestigationDetailPage, InvestigationDetailPageViewModel>();
             Assert.Equal(SampleId, detail.Investigation.Id);
@@ -136,7 +136,7 @@ namespace Tormenex.Tests
 
             var hall = detail.Chapters.First().Scenes.First();
             await AppHost.OnMainAsync(() => detail.SelectSceneCommand.Execute(hall));
-            await ScanAsync("HALL-IN");
+            await AppHost.ScanAsync("HALL-IN");
             var scene = await AppHost.WaitForViewModelAsync<GameScenePage, GameScenePageViewModel>();
             var sent = AppHost.Server.GameResults.Count;
             await AppHost.OnMainAsync(() => scene.NavigateBackCommand.Execute());
@@ -192,20 +192,6 @@ namespace Tormenex.Tests
             {
                 File.WriteAllText(catalogue, original);
             }
-        }
-
-        // The camera's part on the open ScanCodePage: once it scans, each text is handed from the camera's
-        // own thread, one frame after another.
-        static async Task ScanAsync(params string[] texts)
-        {
-            var page = await AppHost.WaitForPageAsync<ScanCodePage>();
-            var scanner = page.FindByName<ZXingScannerView>("ZXingScannerView");
-            await AppHost.WaitUntilAsync(() => scanner.IsScanning);
-            await Task.Run(() =>
-            {
-                foreach (var text in texts)
-                    scanner.RaiseScanResult(new ZXing.Result(text, null, null, ZXing.BarcodeFormat.QR_CODE));
-            });
         }
 
         static async Task<HostDialog> SendResultsAsync(InvestigationDetailPageViewModel detail)

@@ -93,7 +93,7 @@ namespace Tormenex.Tests
             Assert.True(scan.ManualInputDisabled);
 
             var host = $"http://{NamespaceAddress}:59002/_resources/reactjs/index.html?packageFormatVersion=4#/guestView";
-            await ScanAsync(host);
+            await AppHost.ScanAsync(host);
             var page = await AppHost.WaitForPageAsync<GuestGameSessionPage>();
             var web = page.FindByName<WebView>("WebView");
             Assert.Equal(host, Assert.IsType<UrlWebViewSource>(web.Source).Url);
@@ -134,11 +134,9 @@ namespace Tormenex.Tests
                 .Where(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a));
             Assert.Equal(new[] { NamespaceAddress }, addresses.Select(a => a.ToString()));
 
-            var detail = await AppHost.OpenInstalledSampleAsync();
-            await AppHost.OnMainAsync(() => detail.ResetCommand.Execute());
-            await AppHost.AnswerNextDialogAsync("OK");
+            var detail = await AppHost.OpenFreshSampleAsync();
             await AppHost.OnMainAsync(() => detail.SelectSceneCommand.Execute(detail.Chapters.First().Scenes.First()));
-            await ScanAsync("HALL-IN");
+            await AppHost.ScanAsync("HALL-IN");
             return await AppHost.WaitForViewModelAsync<GameScenePage, GameScenePageViewModel>();
         }
 
@@ -146,15 +144,6 @@ namespace Tormenex.Tests
         {
             await AppHost.OnMainAsync(() => scene.NavigateBackCommand.Execute());
             await AppHost.WaitForPageAsync<InvestigationDetailPage>();
-        }
-
-        // The camera's part on the open ScanCodePage.
-        static async Task ScanAsync(string text)
-        {
-            var page = await AppHost.WaitForPageAsync<ScanCodePage>();
-            var scanner = page.FindByName<ZXingScannerView>("ZXingScannerView");
-            await AppHost.WaitUntilAsync(() => scanner.IsScanning);
-            await Task.Run(() => scanner.RaiseScanResult(new ZXing.Result(text, null, null, ZXing.BarcodeFormat.QR_CODE)));
         }
 
         static bool BroadcastPortIsFree()

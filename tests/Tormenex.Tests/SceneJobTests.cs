@@ -18,21 +18,21 @@ namespace Tormenex.Tests
         [Fact]
         public async Task ASceneCardRefusesALockedSceneChecksItsBeginCodeAndBeginsTheScene()
         {
-            var detail = await OpenFreshSampleAsync();
+            var detail = await AppHost.OpenFreshSampleAsync();
             await AppHost.OnMainAsync(() => detail.SelectSceneCommand.Execute(Card(detail, 1)));
             var locked = await AppHost.AnswerNextDialogAsync("OK");
             Assert.Equal(("Verrouillé", "Vous devez terminer les scènes précédentes avant de pouvoir démarrer celle-ci."), (locked.Title, locked.Message));
 
             await AppHost.OnMainAsync(() => detail.SelectSceneCommand.Execute(Card(detail, 0)));
             Assert.Equal("Scan du code d'entrée", (await AppHost.WaitForViewModelAsync<ScanCodePage, ScanCodePageViewModel>()).Title);
-            await ScanAsync("hall-in");   // codes are compared as typed
+            await AppHost.ScanAsync("hall-in");   // codes are compared as typed
             Assert.Equal("Le code de démarrage n'est pas valide.", (await AppHost.AnswerNextDialogAsync("OK")).Message);
 
             await AppHost.OnMainAsync(() => detail.SelectSceneCommand.Execute(Card(detail, 0)));
             var scan = await AppHost.WaitForViewModelAsync<ScanCodePage, ScanCodePageViewModel>();
             Assert.False(scan.ManualInputDisabled);
             await AppHost.OnMainAsync(() => scan.ManualInputCommand.Execute());
-            await TypeAsync("HALL-IN");
+            await AppHost.TypeAsync("HALL-IN");
             var scene = await AppHost.WaitForViewModelAsync<GameScenePage, GameScenePageViewModel>();
             Assert.Equal("Le hall", scene.SceneDefinition.Name);
             Assert.Equal(2, scene.TabIndex);
@@ -47,7 +47,7 @@ namespace Tormenex.Tests
         [Fact]
         public async Task TheHudFollowsTheClockAndTheCluesFound()
         {
-            var detail = await OpenFreshSampleAsync();
+            var detail = await AppHost.OpenFreshSampleAsync();
             var scene = await EnterAsync(detail, 0, "HALL-IN");
             Assert.Equal(0, scene.SceneCompletionPercent);
             var first = scene.RemainingTime;
@@ -63,7 +63,7 @@ namespace Tormenex.Tests
         [Fact]
         public async Task LeavingAsksConfirmationChecksTheEndCodeAndTheChaptersLastSceneGrantsItsClues()
         {
-            var detail = await OpenFreshSampleAsync();
+            var detail = await AppHost.OpenFreshSampleAsync();
             var scene = await EnterAsync(detail, 0, "HALL-IN");
             await AppHost.OnMainAsync(() => scene.EndSceneCommand.Execute());
             var confirm = await AppHost.AnswerNextDialogAsync("NON");
@@ -74,13 +74,13 @@ namespace Tormenex.Tests
             await AppHost.OnMainAsync(() => scene.EndSceneCommand.Execute());
             await AppHost.AnswerNextDialogAsync("OUI");
             Assert.Equal("Scan du code de sortie", (await AppHost.WaitForViewModelAsync<ScanCodePage, ScanCodePageViewModel>()).Title);
-            await ScanAsync("HALL-IN");
+            await AppHost.ScanAsync("HALL-IN");
             Assert.Equal("Le code de sortie n'est pas valide.", (await AppHost.AnswerNextDialogAsync("OK")).Message);
             Assert.Same(scene, HostScreen.CurrentPage.BindingContext);
 
             await AppHost.OnMainAsync(() => scene.EndSceneCommand.Execute());
             await AppHost.AnswerNextDialogAsync("OUI");
-            await ScanAsync("HALL-OUT");
+            await AppHost.ScanAsync("HALL-OUT");
             detail = await AppHost.WaitForViewModelAsync<InvestigationDetailPage, InvestigationDetailPageViewModel>();
             await AppHost.WaitUntilAsync(() => Card(detail, 0).StateText == "Terminé" && Card(detail, 1).StateText == "Démarrer l'enquête");
             var cards = detail.Chapters;
@@ -130,7 +130,7 @@ namespace Tormenex.Tests
         [Fact]
         public async Task AFoundCluesDialogWaitsForAChoiceWhichGrantsOnlyItsOwnRewards()
         {
-            var detail = await OpenFreshSampleAsync();
+            var detail = await AppHost.OpenFreshSampleAsync();
             var scene = await EnterAsync(detail, 0, "HALL-IN");
             await SubmitTypedAsync(scene, "EMPREINTE");
 
@@ -161,13 +161,13 @@ namespace Tormenex.Tests
         [Fact]
         public async Task ClueCodesScannedOrTypedAreMatchedInTheCurrentSceneWithTheirPrerequisites()
         {
-            var detail = await OpenFreshSampleAsync();
+            var detail = await AppHost.OpenFreshSampleAsync();
             var scene = await EnterAsync(detail, 0, "HALL-IN");
             var analysis = scene.AnalysisScreenViewModel;
 
             await AppHost.OnMainAsync(() => analysis.ScanCodeCommand.Execute());
             Assert.Equal("Scan QR-Code", (await AppHost.WaitForViewModelAsync<ScanCodePage, ScanCodePageViewModel>()).Title);
-            await ScanAsync("AVEU");   // a code of another scene
+            await AppHost.ScanAsync("AVEU");   // a code of another scene
             var none = await AppHost.AnswerNextDialogAsync("OK");
             Assert.Equal(("Rien d'intéressant", "Vous ne relevez rien d'intéressant"), (none.Title, none.Message));
 
@@ -185,7 +185,7 @@ namespace Tormenex.Tests
         [Fact]
         public async Task AClueCodeReadFromAnNfcTagIsSubmitted()
         {
-            var detail = await OpenFreshSampleAsync();
+            var detail = await AppHost.OpenFreshSampleAsync();
             var scene = await EnterAsync(detail, 0, "HALL-IN");
             var analysis = scene.AnalysisScreenViewModel;
             await AppHost.OnMainAsync(() => analysis.NfcCommand.Execute());
@@ -200,10 +200,6 @@ namespace Tormenex.Tests
             await ValidateDialogAsync(0);
             await ValidateDialogAsync();
         }
-
-        // The sample from ticket T-0001 with its progress cleared (the detail page's reset, which reloads it).
-        static async Task<InvestigationDetailPageViewModel> OpenFreshSampleAsync()
-            => await ResetProgressAsync(await AppHost.OpenInstalledSampleAsync());
 
         static async Task<InvestigationDetailPageViewModel> ResetProgressAsync(InvestigationDetailPageViewModel detail)
         {
@@ -220,34 +216,15 @@ namespace Tormenex.Tests
         {
             await AppHost.OnMainAsync(() => detail.SelectSceneCommand.Execute(Card(detail, index)));
             if (code != null)
-                await ScanAsync(code);
+                await AppHost.ScanAsync(code);
             return await AppHost.WaitForViewModelAsync<GameScenePage, GameScenePageViewModel>();
-        }
-
-        // The camera's part on the open ScanCodePage, once it scans.
-        static async Task ScanAsync(string text)
-        {
-            var scanner = (await AppHost.WaitForPageAsync<ScanCodePage>()).FindByName<ZXingScannerView>("ZXingScannerView");
-            await AppHost.WaitUntilAsync(() => scanner.IsScanning);
-            await Task.Run(() => scanner.RaiseScanResult(new ZXing.Result(text, null, null, ZXing.BarcodeFormat.QR_CODE)));
-        }
-
-        static async Task TypeAsync(string text)
-        {
-            var input = await AppHost.WaitForViewModelAsync<TextInputPage, TextInputPageViewModel>();
-            await AppHost.OnMainAsync(() =>
-            {
-                input.Text = text;
-                input.ValidateCommand.Execute();
-            });
-            await AppHost.WaitUntilAsync(() => HostScreen.CurrentPage?.BindingContext != input);
         }
 
         // The analysis screen's manual input icon.
         static async Task SubmitTypedAsync(GameScenePageViewModel scene, string text)
         {
             await AppHost.OnMainAsync(() => scene.AnalysisScreenViewModel.ManualInputCommand.Execute());
-            await TypeAsync(text);
+            await AppHost.TypeAsync(text);
         }
 
         // Picks the given choice on the clue dialog on top, then OK.

@@ -189,7 +189,7 @@ namespace Tormenex.Tests
                 var page = await EnterHallAsync();
                 await AppHost.OnMainAsync(() => Vm(page).EndSceneCommand.Execute());
                 await AppHost.AnswerNextDialogAsync("OUI");
-                await ScanAsync("HALL-OUT");
+                await AppHost.ScanAsync("HALL-OUT");
                 var detail = await AppHost.WaitForViewModelAsync<InvestigationDetailPage, InvestigationDetailPageViewModel>();
                 // The scene list reloads the game on this return: the garden card is tapped once it shows as open.
                 await AppHost.WaitUntilAsync(() => Card(detail, "Le jardin").StateText == "Démarrer l'enquête");
@@ -215,10 +215,7 @@ namespace Tormenex.Tests
         // with its begin code, on its first tab (Analyse).
         static async Task<GameScenePage> EnterHallAsync()
         {
-            var detail = await AppHost.OpenInstalledSampleAsync();
-            await AppHost.OnMainAsync(() => detail.ResetCommand.Execute());
-            Assert.Equal("Reset OK", (await AppHost.AnswerNextDialogAsync("OK")).Message);
-            return await EnterSceneAsync(detail, "Le hall", "HALL-IN");
+            return await EnterSceneAsync(await AppHost.OpenFreshSampleAsync(), "Le hall", "HALL-IN");
         }
 
         static async Task<GameScenePage> EnterSceneAsync(InvestigationDetailPageViewModel detail, string name, string code)
@@ -226,7 +223,7 @@ namespace Tormenex.Tests
             var card = Card(detail, name);
             await AppHost.OnMainAsync(() => detail.SelectSceneCommand.Execute(card));
             if (code != null)
-                await ScanAsync(code);
+                await AppHost.ScanAsync(code);
             var page = await AppHost.WaitForPageAsync<GameScenePage>();
             await AppHost.WaitUntilAsync(() => Vm(page).TabIndex == 2);
             return page;
@@ -234,13 +231,6 @@ namespace Tormenex.Tests
 
         static SceneListItem Card(InvestigationDetailPageViewModel detail, string name)
             => detail.Chapters.SelectMany(c => c.Scenes).Single(s => s.Name == name);
-
-        static async Task ScanAsync(string text)
-        {
-            var scanner = (await AppHost.WaitForPageAsync<ScanCodePage>()).FindByName<ZXingScannerView>("ZXingScannerView");
-            await AppHost.WaitUntilAsync(() => scanner.IsScanning);
-            await Task.Run(() => scanner.RaiseScanResult(new ZXing.Result(text, null, null, ZXing.BarcodeFormat.QR_CODE)));
-        }
 
         // Taps a tab and waits for what it loads on appearing.
         static async Task<T> ShowTabAsync<T>(GameScenePage page, string index, Func<T> loaded) where T : class
@@ -271,12 +261,7 @@ namespace Tormenex.Tests
         static async Task FindFootprintsAsync(GameScenePage page)
         {
             await AppHost.OnMainAsync(() => Vm(page).AnalysisScreenViewModel.ManualInputCommand.Execute());
-            var input = await AppHost.WaitForViewModelAsync<TextInputPage, TextInputPageViewModel>();
-            await AppHost.OnMainAsync(() =>
-            {
-                input.Text = "EMPREINTE";
-                input.ValidateCommand.Execute();
-            });
+            await AppHost.TypeAsync("EMPREINTE");
             await CloseClueDialogAsync("Interroger le majordome");
             await CloseClueDialogAsync();
             await AppHost.WaitUntilAsync(() => Vm(page).SceneCompletionPercent == 33);
