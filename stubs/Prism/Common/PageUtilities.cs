@@ -46,19 +46,7 @@ namespace Prism.Common
 
         // The page actually shown inside a page: the current page of a NavigationPage, recursively.
         public static Page GetLeafPage(Page page)
-        {
-            switch (page)
-            {
-                case NavigationPage navigationPage when navigationPage.CurrentPage != null:
-                    return GetLeafPage(navigationPage.CurrentPage);
-                case TabbedPage tabbedPage when tabbedPage.CurrentPage != null:
-                    return GetLeafPage(tabbedPage.CurrentPage);
-                case FlyoutPage flyoutPage when flyoutPage.Detail != null:
-                    return GetLeafPage(flyoutPage.Detail);
-                default:
-                    return page;
-            }
-        }
+            => page is NavigationPage navigationPage && navigationPage.CurrentPage != null ? GetLeafPage(navigationPage.CurrentPage) : page;
 
         // The page shown outside popups: the top modal page, else the main page.
         public static Page GetCurrentPage(Application application)

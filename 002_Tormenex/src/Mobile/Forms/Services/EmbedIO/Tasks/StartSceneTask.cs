@@ -24,28 +24,23 @@ namespace Tormenex.Mobile.Forms.Services.EmbedIO.Tasks
 
         public async void GameService_LogChanged()
         {
-            try
-            {
-                await _gameLogicWebSocketModule.BroadcastMessage(new
-                {
-                    o = "LogChanged",
-                    d = await _gameService.GetLogEntries()
-                });
-            }
-            catch (Exception ex)
-            {
-                _exceptionTracker.TrackException(ex);
-            }
+            await Broadcast("LogChanged", async () => await _gameService.GetLogEntries());
         }
 
         public async void GameService_QuestionsChanged()
+        {
+            await Broadcast("QuestionsChanged", async () => await _gameService.GetQuestions());
+        }
+
+        // Sends { o, d } as InstallInvestigationPackageTask does; a failure is only tracked.
+        private async Task Broadcast(string name, Func<Task<object>> read)
         {
             try
             {
                 await _gameLogicWebSocketModule.BroadcastMessage(new
                 {
-                    o = "QuestionsChanged",
-                    d = await _gameService.GetQuestions()
+                    o = name,
+                    d = await read()
                 });
             }
             catch (Exception ex)
