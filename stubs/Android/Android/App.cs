@@ -11,11 +11,19 @@ namespace Android.App
         protected virtual void OnPause() { }
         protected virtual void OnStop() { }
 
+        // Android 12 and later: back on the root activity sends it to the background.
+        public virtual void OnBackPressed()
+        {
+            OnPause();
+            OnStop();
+        }
+
         // What the Android framework does: each call runs on the main thread and returns when it is done.
         public void PerformCreate(Bundle savedInstanceState) => UiThread.Run(() => OnCreate(savedInstanceState));
         public void PerformStart() => UiThread.Run(OnStart);
         public void PerformResume() => UiThread.Run(OnResume);
         public void PerformPause() => UiThread.Run(OnPause);
         public void PerformStop() => UiThread.Run(OnStop);
+        public void PerformBackPressed() => UiThread.Run(OnBackPressed);
     }
 }

@@ -1,5 +1,7 @@
 // Stand-in for Xamarin.Forms.Platform.Android.FormsAppCompatActivity: loads the Application, shows it on the
-// host screen and drives its start, sleep and resume from the activity lifecycle.
+// host screen, drives its start, sleep and resume from the activity lifecycle, and hands it the back button.
+using Rg.Plugins.Popup.Services;
+
 namespace Xamarin.Forms.Platform.Android
 {
     public class FormsAppCompatActivity : global::Android.App.Activity
@@ -34,6 +36,26 @@ namespace Xamarin.Forms.Platform.Android
                 _application.SendResume();
             }
             HostScreen.Show();
+        }
+
+        // The top popup takes the back button first (closed unless it handles it), then the top modal page
+        // (popped unless it handles it), then the main page; unhandled, the activity's own back.
+        public override void OnBackPressed()
+        {
+            var popup = PopupNavigation.Instance.PopupStack.LastOrDefault();
+            var modal = _application?.NavigationProxy.ModalStack.LastOrDefault();
+            if (popup != null)
+            {
+                if (!popup.SendBackButtonPressed())
+                    _ = PopupNavigation.Instance.RemovePageAsync(popup);
+            }
+            else if (modal != null)
+            {
+                if (!modal.SendBackButtonPressed())
+                    _ = modal.Navigation.PopModalAsync();
+            }
+            else if (_application?.MainPage?.SendBackButtonPressed() != true)
+                base.OnBackPressed();
         }
 
         protected override void OnStop()

@@ -1,5 +1,6 @@
 // Stand-in for the renderer and effect bases of Xamarin.Forms.Platform.Android, and the web view renderer
-// with its Forms web clients. A renderer holds its native control; nothing is drawn.
+// with its Forms web clients. A renderer holds its native control; nothing is drawn, and the web view
+// prints each script that the app runs in it.
 using Android.Content;
 using Android.Runtime;
 
@@ -94,6 +95,11 @@ namespace Xamarin.Forms.Platform.Android
                 webView.SetWebViewClient(new FormsWebViewClient(this));
                 webView.SetWebChromeClient(new FormsWebChromeClient());
                 SetNativeControl(webView);
+                ((IWebViewController)e.NewElement).EvaluateJavaScriptRequested += script =>
+                {
+                    HostScreen.WriteLine("script: " + script);
+                    return Task.FromResult<string>(null);
+                };
             }
         }
     }
