@@ -16,6 +16,7 @@ using Tormenex.Mobile.Forms.Services.Multiplayer;
 using Tormenex.Mobile.Forms.ViewModels;
 using Tormenex.Mobile.Forms.Views;
 using Xamarin.Forms;
+using Xamarin.Forms.Platform.Android;
 using Xunit;
 using ZXing.Net.Mobile.Forms;
 
@@ -83,9 +84,30 @@ namespace Tormenex.Tests
         }
 
         [Fact]
-        public async Task JoiningScansTheHostQrOpensItsWebAppListensWhileShownAndHandsThePackageFolder()
+        public async Task JoiningScansTheHostQrOpensItsWebAppListensWhileShownPushesTheHostLogAndHandsThePackageFolder()
         {
-            var detail = await AppHost.OpenInstalledSampleAsync();
+            // The host finds the footprints in the hall, then keeps broadcasting its state (the one app here plays both parts).
+            var played = await EnterHallAsHostAsync();
+            await AppHost.OnMainAsync(() => played.AnalysisScreenViewModel.ManualInputCommand.Execute());
+            await AppHost.TypeAsync("EMPREINTE");
+            foreach (var choice in new[] { "Interroger le majordome", null })
+            {
+                var dialog = await AppHost.WaitForViewModelAsync<CommonDialogPage, CommonDialogPageViewModel>();
+                await AppHost.OnMainAsync(() =>
+                {
+                    if (choice != null)
+                        dialog.SelectChoiceCommand.Execute(dialog.Choices.Single(c => c.Content.Name == choice));
+                    dialog.ValidateCommand.Execute();
+                });
+                await AppHost.WaitUntilAsync(() => HostScreen.CurrentPage?.BindingContext != dialog);
+            }
+            var hostLog = await AppHost.Resolve<IGameService>().GetLogEntries();
+            Assert.NotEmpty(hostLog);
+            await LeaveSceneAsync(played);
+            var detail = await AppHost.WaitForViewModelAsync<InvestigationDetailPage, InvestigationDetailPageViewModel>();
+            var server = AppHost.Resolve<MultiplayerServer>();
+            server.Start();
+            using var ws = await AppHost.ConnectWebAppAsync();
             Assert.True(BroadcastPortIsFree());
             await AppHost.OnMainAsync(() => detail.JoinGameSessionCommand.Execute());
             var scan = await AppHost.WaitForViewModelAsync<ScanCodePage, ScanCodePageViewModel>();
@@ -97,8 +119,12 @@ namespace Tormenex.Tests
             var page = await AppHost.WaitForPageAsync<GuestGameSessionPage>();
             var web = page.FindByName<WebView>("WebView");
             Assert.Equal(host, Assert.IsType<UrlWebViewSource>(web.Source).Url);
-            // While the page is shown its client listens for the host's broadcasts.
+            // While the page is shown its client listens for the host's broadcasts and the local /ws pushes their log.
             Assert.False(BroadcastPortIsFree());
+            JObject push;
+            while ((string)(push = await AppHost.ReceiveJsonAsync(ws))["o"] != "LogChanged") { }
+            Assert.Equal(JsonConvert.SerializeObject(hostLog), push["d"].ToString(Formatting.None));
+            server.Stop();
 
             var scripts = new List<string>();
             var controller = (IWebViewController)web;
