@@ -55,12 +55,6 @@ namespace Prism.Commands
 
         public bool CanExecute(T parameter) => _canExecuteMethod(parameter);
 
-        public DelegateCommand<T> ObservesProperty<TProperty>(Expression<Func<TProperty>> propertyExpression)
-        {
-            ObservesPropertyInternal(propertyExpression);
-            return this;
-        }
-
         // A parameter of another type is passed as default(T) rather than failing the cast.
         protected override bool CanExecuteParameter(object parameter) => CanExecute(parameter is T value ? value : default);
 

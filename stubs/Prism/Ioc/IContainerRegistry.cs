@@ -7,7 +7,6 @@ namespace Prism.Ioc
     {
         IContainerRegistry Register(Type from, Type to);
         IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom;
-        IContainerRegistry Register<T>();
 
         IContainerRegistry RegisterSingleton(Type from, Type to);
         IContainerRegistry RegisterSingleton<TFrom, TTo>() where TTo : TFrom;
@@ -17,10 +16,7 @@ namespace Prism.Ioc
         IContainerRegistry RegisterInstance<T>(T instance);
 
         // The page is found under its type name unless a name is given; its view model by
-        // convention (Views.XPage -> ViewModels.XPageViewModel) unless given here.
+        // convention (Views.XPage -> ViewModels.XPageViewModel).
         IContainerRegistry RegisterForNavigation<TView>(string name = null) where TView : Page;
-        IContainerRegistry RegisterForNavigation<TView, TViewModel>(string name = null) where TView : Page;
-
-        bool IsRegistered(Type type);
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for Prism.Forms (Prism.Navigation): the pages registered for navigation and their view models.
+// Stand-in for Prism.Forms (Prism.Navigation): the pages registered for navigation and their view models by convention.
 using Xamarin.Forms;
 
 namespace Prism.Navigation
@@ -6,16 +6,11 @@ namespace Prism.Navigation
     internal class PageRegistry
     {
         private readonly Dictionary<string, Type> _pages = new Dictionary<string, Type>();
-        private readonly Dictionary<Type, Type> _viewModels = new Dictionary<Type, Type>();
 
-        public void Register(string name, Type pageType, Type viewModelType)
+        public void Register(string name, Type pageType)
         {
             lock (_pages)
-            {
                 _pages[name ?? pageType.Name] = pageType;
-                if (viewModelType != null)
-                    _viewModels[pageType] = viewModelType;
-            }
         }
 
         public Type GetPageType(string name)
@@ -28,14 +23,9 @@ namespace Prism.Navigation
             throw new KeyNotFoundException($"No page is registered for navigation under the name '{name}'.");
         }
 
-        // A registered view model, else by convention: Ns.Views.XPage -> Ns.ViewModels.XPageViewModel.
+        // By convention: Ns.Views.XPage -> Ns.ViewModels.XPageViewModel.
         public Type GetViewModelType(Type pageType)
         {
-            lock (_pages)
-            {
-                if (_viewModels.TryGetValue(pageType, out var viewModelType))
-                    return viewModelType;
-            }
             if (pageType.Assembly == typeof(Page).Assembly)
                 return null;
             var name = pageType.FullName.Replace(".Views.", ".ViewModels.");

@@ -27,9 +27,6 @@ namespace Prism.Unity
         public IContainerRegistry Register<TFrom, TTo>() where TTo : TFrom
             => Register(typeof(TFrom), typeof(TTo));
 
-        public IContainerRegistry Register<T>()
-            => Register(typeof(T), typeof(T));
-
         public IContainerRegistry RegisterSingleton(Type from, Type to)
         {
             Instance.RegisterSingleton(from, to);
@@ -53,18 +50,9 @@ namespace Prism.Unity
 
         public IContainerRegistry RegisterForNavigation<TView>(string name = null) where TView : Page
         {
-            Pages.Register(name, typeof(TView), null);
+            Pages.Register(name, typeof(TView));
             return this;
         }
-
-        public IContainerRegistry RegisterForNavigation<TView, TViewModel>(string name = null) where TView : Page
-        {
-            Pages.Register(name, typeof(TView), typeof(TViewModel));
-            return this;
-        }
-
-        public bool IsRegistered(Type type)
-            => Instance.IsRegistered(type);
 
         public object Resolve(Type type)
             => Instance.Resolve(type);
@@ -78,14 +66,5 @@ namespace Prism.Unity
         // A navigation service bound to no page, for the application and for services.
         internal INavigationService CreateNavigationService()
             => new PageNavigationService(this, Pages, null);
-    }
-
-    public static class UnityContainerAdapterExtensions
-    {
-        public static IUnityContainer GetContainer(this IContainerRegistry containerRegistry)
-            => ((UnityContainerAdapter)containerRegistry).Instance;
-
-        public static IUnityContainer GetContainer(this IContainerProvider containerProvider)
-            => ((UnityContainerAdapter)containerProvider).Instance;
     }
 }
