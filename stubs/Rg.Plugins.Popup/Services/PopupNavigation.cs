@@ -13,7 +13,6 @@ namespace Rg.Plugins.Popup.Services
         IReadOnlyList<PopupPage> PopupStack { get; }
 
         Task PushAsync(PopupPage page, bool animate = true);
-        Task PopAsync(bool animate = true);
         Task RemovePageAsync(PopupPage page, bool animate = true);
     }
 
@@ -46,20 +45,8 @@ namespace Rg.Plugins.Popup.Services
             }
             // Parented to the application so that its resources and styles apply.
             page.Parent = Application.Current;
-            Pushed?.Invoke(this, new PopupNavigationEventArgs(page, animate));
+            Pushed?.Invoke(this, new PopupNavigationEventArgs(page));
             return Task.CompletedTask;
-        }
-
-        public Task PopAsync(bool animate = true)
-        {
-            PopupPage top;
-            lock (_stack)
-            {
-                if (_stack.Count == 0)
-                    throw new InvalidOperationException("No popup page to pop.");
-                top = _stack[_stack.Count - 1];
-            }
-            return RemovePageAsync(top, animate);
         }
 
         public Task RemovePageAsync(PopupPage page, bool animate = true)
@@ -71,7 +58,7 @@ namespace Rg.Plugins.Popup.Services
                 if (!_stack.Remove(page))
                     throw new InvalidOperationException("This popup page is not shown.");
             }
-            Popped?.Invoke(this, new PopupNavigationEventArgs(page, animate));
+            Popped?.Invoke(this, new PopupNavigationEventArgs(page));
             page.Parent = null;
             return Task.CompletedTask;
         }
