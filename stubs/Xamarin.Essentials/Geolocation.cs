@@ -48,6 +48,7 @@ namespace Xamarin.Essentials
         Best = 5
     }
 
+    // Accuracy and timeout are taken and not kept: the position comes from the setting at once.
     public class GeolocationRequest
     {
         public GeolocationRequest()
@@ -56,12 +57,6 @@ namespace Xamarin.Essentials
 
         public GeolocationRequest(GeolocationAccuracy accuracy, TimeSpan timeout)
         {
-            DesiredAccuracy = accuracy;
-            Timeout = timeout;
         }
-
-        public GeolocationAccuracy DesiredAccuracy { get; set; } = GeolocationAccuracy.Default;
-
-        public TimeSpan Timeout { get; set; }
     }
 }

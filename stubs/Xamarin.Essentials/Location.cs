@@ -20,25 +20,21 @@ namespace Xamarin.Essentials
 
     public enum DistanceUnits
     {
-        Kilometers = 0,
-        Miles = 1
+        Kilometers = 0
     }
 
     public static class LocationExtensions
     {
         private const double MeanEarthRadiusInKilometers = 6371.0;
-        private const double KilometersPerMile = 1.609344;
 
-        // Haversine formula on a sphere of the Earth's mean radius.
+        // Haversine formula on a sphere of the Earth's mean radius, in kilometers.
         public static double CalculateDistance(this Location locationStart, double latitudeEnd, double longitudeEnd, DistanceUnits units)
         {
             var dLat = ToRadians(latitudeEnd - locationStart.Latitude);
             var dLon = ToRadians(longitudeEnd - locationStart.Longitude);
             var a = Math.Sin(dLat / 2) * Math.Sin(dLat / 2)
                 + Math.Cos(ToRadians(locationStart.Latitude)) * Math.Cos(ToRadians(latitudeEnd)) * Math.Sin(dLon / 2) * Math.Sin(dLon / 2);
-            var kilometers = MeanEarthRadiusInKilometers * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
-
-            return units == DistanceUnits.Miles ? kilometers / KilometersPerMile : kilometers;
+            return MeanEarthRadiusInKilometers * 2 * Math.Atan2(Math.Sqrt(a), Math.Sqrt(1 - a));
         }
 
         private static double ToRadians(double degrees) => degrees * Math.PI / 180.0;
