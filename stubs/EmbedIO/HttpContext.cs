@@ -144,8 +144,7 @@ namespace EmbedIO
                 {
                     var body = _buffer.ToArray();
                     RawResponse.ContentLength64 = body.Length;
-                    if (Request.HttpMethod != "HEAD")
-                        RawResponse.OutputStream.Write(body, 0, body.Length);
+                    RawResponse.OutputStream.Write(body, 0, body.Length);
                 }
                 else if (!HeadersSent)
                 {

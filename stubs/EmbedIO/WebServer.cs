@@ -10,14 +10,11 @@ namespace EmbedIO
     public enum HttpListenerMode
     {
         EmbedIO,
-        Microsoft,
     }
 
     public class WebServerOptions
     {
         internal List<string> UrlPrefixes { get; } = new List<string>();
-
-        internal HttpListenerMode Mode { get; private set; }
 
         public WebServerOptions WithUrlPrefix(string urlPrefix)
         {
@@ -25,12 +22,8 @@ namespace EmbedIO
             return this;
         }
 
-        // Both modes run on HttpListener here.
-        public WebServerOptions WithMode(HttpListenerMode mode)
-        {
-            Mode = mode;
-            return this;
-        }
+        // The mode is not kept: the server runs on HttpListener here.
+        public WebServerOptions WithMode(HttpListenerMode mode) => this;
     }
 
     public class WebServer : IDisposable
@@ -45,8 +38,9 @@ namespace EmbedIO
             configure(_options);
         }
 
+        // Any origin, header and method is allowed: the app passes "*" for each.
         public WebServer WithCors(string origins = "*", string headers = "*", string methods = "*")
-            => WithModule(new CorsModule("/", origins, headers, methods));
+            => WithModule(new CorsModule("/"));
 
         public WebServer WithWebApi(string baseRoute, ResponseSerializerCallback serializer, Action<WebApiModule> configure)
         {

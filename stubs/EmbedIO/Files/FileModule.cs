@@ -1,5 +1,4 @@
-// Stand-in for EmbedIO.Files.FileModule (static folder and embedded resources): GET/HEAD of files with a content type by extension, index.html and byte ranges.
-using System.Net;
+// Stand-in for EmbedIO.Files.FileModule (static folder and embedded resources): whole files with a content type by extension, and index.html.
 using System.Reflection;
 
 namespace EmbedIO.Files
@@ -19,7 +18,7 @@ namespace EmbedIO.Files
             [".ttf"] = "font/ttf", [".otf"] = "font/otf", [".pdf"] = "application/pdf", [".wasm"] = "application/wasm",
         };
 
-        // Maps a path below the base route to an open stream, or null when there is none; throws UnauthorizedAccessException for a folder.
+        // Maps a path below the base route to an open stream, or null when there is none.
         readonly Func<string, Stream> _open;
 
         FileModule(string baseRoute, Func<string, Stream> open) : base(baseRoute)
@@ -35,11 +34,7 @@ namespace EmbedIO.Files
                 if (fullPath != root && !fullPath.StartsWith(root.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
                     return null;
                 if (Directory.Exists(fullPath))
-                {
                     fullPath = Path.Combine(fullPath, DefaultDocument);
-                    if (!File.Exists(fullPath))
-                        throw new UnauthorizedAccessException();
-                }
                 return File.Exists(fullPath) ? File.OpenRead(fullPath) : null;
             });
 
@@ -50,24 +45,8 @@ namespace EmbedIO.Files
 
         internal override async Task<bool> HandleAsync(HttpContextImpl context, string relativePath)
         {
-            var method = context.Request.HttpMethod;
-            if (method != "GET" && method != "HEAD")
-            {
-                context.SendStatus(405);
-                return true;
-            }
-
             relativePath = Uri.UnescapeDataString(relativePath);
-            Stream stream;
-            try
-            {
-                stream = _open(relativePath);
-            }
-            catch (UnauthorizedAccessException)
-            {
-                context.SendStatus(403);
-                return true;
-            }
+            var stream = _open(relativePath);
             if (stream == null)
             {
                 context.SendStatus(404);
@@ -79,66 +58,9 @@ namespace EmbedIO.Files
                 var response = context.RawResponse;
                 var name = relativePath.EndsWith("/") ? DefaultDocument : relativePath;
                 response.ContentType = s_contentTypes.TryGetValue(Path.GetExtension(name), out var type) ? type : "application/octet-stream";
-                response.Headers["Accept-Ranges"] = "bytes";
-
-                long length = stream.Length, start = 0, end = length - 1;
-                var range = context.Request.Headers["Range"];
-                if (range != null)
-                {
-                    if (!TryParseRange(range, length, out start, out end))
-                    {
-                        response.Headers["Content-Range"] = $"bytes */{length}";
-                        context.SendStatus(416);
-                        return true;
-                    }
-                    response.StatusCode = (int)HttpStatusCode.PartialContent;
-                    response.Headers["Content-Range"] = $"bytes {start}-{end}/{length}";
-                }
-
-                var count = end - start + 1;
-                response.ContentLength64 = count;
+                response.ContentLength64 = stream.Length;
                 context.HeadersSent = true;
-                if (method == "HEAD" || count <= 0)
-                    return true;
-
-                stream.Seek(start, SeekOrigin.Begin);
-                var buffer = new byte[81920];
-                while (count > 0)
-                {
-                    var read = await stream.ReadAsync(buffer, 0, (int)Math.Min(buffer.Length, count)).ConfigureAwait(false);
-                    if (read <= 0)
-                        break;
-                    await response.OutputStream.WriteAsync(buffer, 0, read).ConfigureAwait(false);
-                    count -= read;
-                }
-            }
-            return true;
-        }
-
-        // One range only: "bytes=a-b", "bytes=a-" or "bytes=-n".
-        static bool TryParseRange(string header, long length, out long start, out long end)
-        {
-            start = 0;
-            end = length - 1;
-            if (!header.StartsWith("bytes=", StringComparison.OrdinalIgnoreCase) || header.Contains(','))
-                return false;
-            var parts = header.Substring(6).Split('-');
-            if (parts.Length != 2)
-                return false;
-            if (parts[0].Trim() == "")
-            {
-                if (!long.TryParse(parts[1], out var suffix) || suffix <= 0)
-                    return false;
-                start = Math.Max(0, length - suffix);
-                return length > 0;
-            }
-            if (!long.TryParse(parts[0], out start) || start >= length)
-                return false;
-            if (parts[1].Trim() != "")
-            {
-                if (!long.TryParse(parts[1], out end) || end < start)
-                    return false;
-                end = Math.Min(end, length - 1);
+                await stream.CopyToAsync(response.OutputStream).ConfigureAwait(false);
             }
             return true;
         }

@@ -26,31 +26,23 @@ namespace EmbedIO.WebApi
 
         internal override async Task<bool> HandleAsync(HttpContextImpl context, string relativePath)
         {
-            // Exact, case-sensitive match: unknown path gives 404, known path with another verb gives 405.
-            var candidates = _routes.Where(r => r.Route == relativePath).ToList();
-            if (candidates.Count == 0)
-            {
-                context.SendStatus(404);
-                return true;
-            }
+            // Exact, case-sensitive match of the path and the verb; anything else gives 404.
             var verb = context.Verb;
-            var match = candidates.FirstOrDefault(r => r.Verb == verb || r.Verb == HttpVerbs.Any);
+            var match = _routes.FirstOrDefault(r => r.Route == relativePath && (r.Verb == verb || r.Verb == HttpVerbs.Any));
             if (match.Method == null)
             {
-                context.SendStatus(405);
+                context.SendStatus(404);
                 return true;
             }
 
             var controller = match.Factory();
             controller.HttpContext = context;
-            var arguments = match.Method.GetParameters()
-                .Select(p => p.HasDefaultValue ? p.DefaultValue : (p.ParameterType.IsValueType ? Activator.CreateInstance(p.ParameterType) : null))
-                .ToArray();
 
+            // Route methods take no arguments: they read the request through HttpContext.
             object returned;
             try
             {
-                returned = match.Method.Invoke(controller, arguments);
+                returned = match.Method.Invoke(controller, null);
             }
             catch (TargetInvocationException ex) when (ex.InnerException != null)
             {

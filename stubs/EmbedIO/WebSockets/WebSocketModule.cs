@@ -5,18 +5,13 @@ using System.Text;
 
 namespace EmbedIO.WebSockets
 {
+    // The app's handler reads neither the context nor the result, so they carry nothing.
     public interface IWebSocketContext
     {
-        string Id { get; }
     }
 
     public interface IWebSocketReceiveResult
     {
-        int Count { get; }
-
-        bool EndOfMessage { get; }
-
-        int MessageType { get; }
     }
 
     public abstract class WebSocketModule : WebModuleBase
@@ -111,15 +106,13 @@ namespace EmbedIO.WebSockets
 
                 var bytes = message.ToArray();
                 message.SetLength(0);
-                await OnMessageReceivedAsync(context, bytes, new ReceiveResult(bytes.Length, (int)received.MessageType)).ConfigureAwait(false);
+                await OnMessageReceivedAsync(context, bytes, new ReceiveResult()).ConfigureAwait(false);
             }
         }
 
         sealed class SocketContext : IWebSocketContext
         {
             public SocketContext(System.Net.WebSockets.WebSocket webSocket) => WebSocket = webSocket;
-
-            public string Id { get; } = Guid.NewGuid().ToString("N");
 
             public System.Net.WebSockets.WebSocket WebSocket { get; }
 
@@ -128,17 +121,6 @@ namespace EmbedIO.WebSockets
 
         sealed class ReceiveResult : IWebSocketReceiveResult
         {
-            public ReceiveResult(int count, int messageType)
-            {
-                Count = count;
-                MessageType = messageType;
-            }
-
-            public int Count { get; }
-
-            public bool EndOfMessage => true;
-
-            public int MessageType { get; }
         }
     }
 }
