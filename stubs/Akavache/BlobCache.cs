@@ -14,22 +14,8 @@ namespace Akavache
 
     public static class BlobCache
     {
-        private static volatile ISecureBlobCache s_secure;
-
-        // Started with the package name if Registrations.Start was not called first.
-        public static ISecureBlobCache Secure
-        {
-            get
-            {
-                if (s_secure == null)
-                {
-                    Registrations.Start(AppInfo.PackageName);
-                }
-
-                return s_secure;
-            }
-            internal set => s_secure = value;
-        }
+        // Set by Registrations.Start, which the app calls before any use.
+        public static ISecureBlobCache Secure { get; internal set; }
 
         // Under the app data directory, so the values survive a restart.
         internal static string GetSecureFilePath(string applicationName)

@@ -129,8 +129,7 @@ public sealed class Server : IDisposable
         SendJson(response, 200, Envelope(true, new JObject
         {
             ["accessToken"] = token,
-            ["encryptedAccessToken"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(token)),
-            ["expireInSeconds"] = 86400
+            ["encryptedAccessToken"] = Convert.ToBase64String(Encoding.UTF8.GetBytes(token))
         }));
     }
 
