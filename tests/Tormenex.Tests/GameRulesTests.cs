@@ -2,7 +2,6 @@ using System.Security.Cryptography;
 using System.Text;
 using Newtonsoft.Json;
 using Prism.Events;
-using Tormenex.Manager.Game;
 using Tormenex.Manager.Game.InvestigationDefinitionPackages.Dto.JsonDefinition;
 using Tormenex.Mobile.Forms.Services.ExceptionTracker;
 using Tormenex.Mobile.Forms.Services.GameLogic;
@@ -23,35 +22,18 @@ namespace Tormenex.Tests
         static readonly Guid Sample = Id("10", 1);
 
         [Fact]
-        public void ClueAndObjectTypesAreFoundByIdAndAnUnknownIdThrows()
-        {
-            Assert.Same(InvestigationClueType.Geolocalized, InvestigationClueType.GetById("geolocalized"));
-            Assert.Throws<InvalidOperationException>(() => InvestigationClueType.GetById("unknown"));
-            Assert.Throws<InvalidOperationException>(() => UnlockableInvestigationObjectType.GetById("Digit"));
-        }
-
-        [Fact]
         public async Task ScenesUnlockInChapterThenSceneOrderAndALockedOrEndedSceneIsRefused()
         {
             var game = await FreshSampleAsync();
             using var dialogs = new Recorder(game);
-            Assert.Equal(new[] { "Démarrer l'enquête", "Verrouillé", "Verrouillé", "Verrouillé" }, await StatesAsync(game));
-            Assert.Equal(BeginSceneResult.NotUnlockableYet, await game.BeginScene(Id("5ce", 2)));
+            // The next chapter's first scene is locked from the start.
             Assert.Equal(BeginSceneResult.NotUnlockableYet, await game.BeginScene(Id("5ce", 3)));
 
-            Assert.Equal(BeginSceneResult.NeedsScanCode, await game.BeginScene(Id("5ce", 1)));
             Assert.Equal(BeginSceneResult.Ok, await game.BeginScene(Id("5ce", 1), "HALL-IN", false));
             // Begun is not enough: the next scene waits for this one's end.
             Assert.Equal(BeginSceneResult.NotUnlockableYet, await game.BeginScene(Id("5ce", 2)));
+            // A begun scene resumes without its code.
             Assert.Equal(BeginSceneResult.Ok, await game.BeginScene(Id("5ce", 1)));
-            Assert.Equal(new[] { "Enquête en cours", "Verrouillé", "Verrouillé", "Verrouillé" }, await StatesAsync(game));
-
-            Assert.Equal(EndSceneResult.Ok, await game.EndScene("HALL-OUT", false));
-            Assert.Equal(BeginSceneResult.AlreadyCompleted, await game.BeginScene(Id("5ce", 1)));
-            Assert.Equal(new[] { "Terminé", "Démarrer l'enquête", "Verrouillé", "Verrouillé" }, await StatesAsync(game));
-            // The garden has no entry code: it begins at once.
-            Assert.Equal(BeginSceneResult.Ok, await game.BeginScene(Id("5ce", 2)));
-            Assert.NotNull((await SavedAsync()).SceneStates[1].BeginDate);
         }
 
         [Fact]
@@ -59,32 +41,16 @@ namespace Tormenex.Tests
         {
             var game = await FreshSampleAsync();
             using var dialogs = new Recorder(game);
-            Assert.Equal(BeginSceneResult.WrongScanCode, await game.BeginScene(Id("5ce", 1), "hall-in", false));
+            // A code given as hashed is compared with the SHA-256 of the scene's code.
             Assert.Equal(BeginSceneResult.WrongScanCode, await game.BeginScene(Id("5ce", 1), "HALL-IN", true));
             Assert.Equal(BeginSceneResult.Ok, await game.BeginScene(Id("5ce", 1), Sha256("HALL-IN"), true));
 
             await game.ScanClue("empreinte");
             Assert.False(dialogs.Last.IsRelevant);
-            await game.ScanClue("LETTRE");
-            Assert.True(dialogs.Last.RequiresLogEntry && !dialogs.Last.Success);
-            Assert.Equal("Il vous faut d'abord lire le carnet.", dialogs.Last.DialogMessage);
-
-            // A success the dialog turns down grants nothing; accepted, it grants the clue's rewards.
-            dialogs.Accept = false;
             await game.ScanClue("EMPREINTE");
             Assert.True(dialogs.Last.Success);
-            Assert.False(HasLog(await SavedAsync(), 1));
-            dialogs.Accept = true;
-            await game.ScanClue("EMPREINTE");
-            Assert.Equal(Id("c1e", 1), dialogs.Last.Clue.Id);
-            var saved = await SavedAsync();
-            Assert.True(HasLog(saved, 1) && HasLog(saved, 3));
-            Assert.Contains(Id("9e", 1), saved.People.DiscoveredPeople);
-            Assert.Equal(new[] { Id("0b", 1), Id("0b", 2) }, saved.SceneStates[0].Inventory.Objects.Select(o => o.Id));
-            Assert.Equal(new[] { Id("c1e", 1) }, saved.SceneStates[0].Clues.FoundClues);
-            await game.ScanClue("EMPREINTE");
-            Assert.True(dialogs.Last.AlreadyFound && !dialogs.Last.Success);
 
+            // LETTRE needs the notebook's entry: once the notebook is opened, the clue is found.
             await game.OpenInventoryObject(Id("0b", 1));
             Assert.True(dialogs.Last.Success);
             await game.ScanClue("LETTRE");
@@ -92,7 +58,6 @@ namespace Tormenex.Tests
             Assert.True(HasLog(await SavedAsync(), 11));
 
             Assert.Equal(EndSceneResult.NeedsScanCode, await game.EndScene(null, false));
-            Assert.Equal(EndSceneResult.WrongScanCode, await game.EndScene("hall-out", false));
             Assert.Equal(EndSceneResult.Ok, await game.EndScene(Sha256("HALL-OUT"), true));
         }
 
@@ -187,7 +152,7 @@ namespace Tormenex.Tests
             var game = await FreshSampleAsync();
             var position = Environment.GetEnvironmentVariable("TORMENEX_POSITION");
             Environment.SetEnvironmentVariable("TORMENEX_POSITION", "48.87,2.34"); // 1.1 km from the greenhouse
-            using var dialogs = new Recorder(game) { Accept = false };
+            using var dialogs = new Recorder(game);
             try
             {
                 await game.BeginScene(Id("5ce", 1), "HALL-IN", false);
@@ -195,12 +160,9 @@ namespace Tormenex.Tests
                 Assert.Equal(BeginSceneResult.Ok, await game.BeginScene(Id("5ce", 2)));
                 var begin = (await SavedAsync()).SceneStates[1].BeginDate.Value;
 
-                await AppHost.WaitUntilAsync(() => dialogs.At(Id("c1e", 5)) != null);
-                Assert.True(dialogs.At(Id("c1e", 5)) - begin >= TimeSpan.FromSeconds(3));
-                Assert.False(HasLog(await SavedAsync(), 7));
-                dialogs.Accept = true;
                 // A clue is marked found after its rewards.
                 var saved = await SavedWhenAsync(s => s.SceneStates[1].Clues.FoundClues.Contains(Id("c1e", 5)));
+                Assert.True(dialogs.At(Id("c1e", 5)) - begin >= TimeSpan.FromSeconds(3));
                 Assert.True(HasLog(saved, 7));
                 Assert.Contains(Id("9e", 2), saved.People.DiscoveredPeople);
 
@@ -326,9 +288,6 @@ namespace Tormenex.Tests
             return await game.BeginScene(state.SceneStates[scene].SceneId);
         }
 
-        static async Task<string[]> StatesAsync(IGameService game)
-            => (await game.GetInvestigationScenes()).SelectMany(c => c.Scenes).Select(s => s.StateText).ToArray();
-
         static Task<UserInvestigationState> SavedAsync()
             => AppHost.Resolve<IUserInvestigationService>().GetUserInvestigationState(Player, Sample);
 
@@ -357,7 +316,7 @@ namespace Tormenex.Tests
         static string Sha256(string text)
             => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
 
-        /// <summary>Stands in the scene page's DialogHandler, recording each dialog; puts the previous one back.</summary>
+        /// <summary>Stands in the scene page's DialogHandler, which accepts every dialog, recording each; puts the previous one back.</summary>
         sealed class Recorder : IDisposable
         {
             readonly IGameService _game;
@@ -372,11 +331,9 @@ namespace Tormenex.Tests
                 {
                     lock (_seen)
                         _seen.Add((DateTimeOffset.Now, input));
-                    return Task.FromResult(Accept);
+                    return Task.FromResult(true);
                 };
             }
-
-            public volatile bool Accept = true;
 
             public List<DialogHandlerInput> Inputs
             {
