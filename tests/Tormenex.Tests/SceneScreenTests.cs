@@ -16,16 +16,6 @@ namespace Tormenex.Tests
     public class SceneScreenTests
     {
         [Fact]
-        public async Task BodyAnalysisOfTheEyesFindsTheirClue()
-        {
-            var scene = Vm(await EnterHallAsync());
-            await AnalyseBodyAsync(scene, "Pupilles dilatées", "Tête", "Yeux");
-
-            Assert.Equal("Analyse des yeux", (await CloseClueDialogAsync()).Title);
-            await AppHost.WaitUntilAsync(() => scene.SceneCompletionPercent == 33);
-        }
-
-        [Fact]
         public async Task BodyPickersSortAndClimbAndCancelAndOnlyTheCluesPartAndAspectMatch()
         {
             var scene = Vm(await EnterHallAsync());
@@ -43,7 +33,7 @@ namespace Tormenex.Tests
             await AnalyseBodyAsync(scene, "Lèvres bleutées", "Tête", "Bouche");
             Assert.Equal("Rien d'intéressant", (await AppHost.AnswerNextDialogAsync("OK")).Title);
             await AnalyseBodyAsync(scene, "Pupilles dilatées", "Tête", "Yeux");
-            await CloseClueDialogAsync();
+            Assert.Equal("Analyse des yeux", (await CloseClueDialogAsync()).Title);
             await AnalyseBodyAsync(scene, "Pupilles dilatées", "Tête", "Yeux");
             Assert.Equal("Indice déjà relevé", (await AppHost.AnswerNextDialogAsync("OK")).Title);
             Assert.Equal(33, scene.SceneCompletionPercent);
