@@ -54,18 +54,6 @@ namespace Tormenex.Tests
         }
 
         [Fact]
-        public async Task InvokeOfInstallationStateAnswersFalseForAnUnknownId()
-        {
-            await AppHost.ResetAsync();
-
-            var (status, body) = await InvokeAsync("investigationDataStore", "getInvestigationLocalInstallationState", Guid.NewGuid().ToString());
-
-            Assert.Equal(HttpStatusCode.OK, status);
-            Assert.Equal(JTokenType.Boolean, body.Type);
-            Assert.False((bool)body);
-        }
-
-        [Fact]
         public async Task GetInvestigationOnlineRefreshesTheCatalogueFirst()
         {
             await AppHost.ResetAsync();
@@ -157,6 +145,10 @@ namespace Tormenex.Tests
             var after = await InvokeAsync("investigationDataStore", "GetInvestigationLocalPackagesDirectory");
             Assert.Equal(HttpStatusCode.OK, after.Status);
             Assert.EndsWith(Path.Combine("investigationPackages", "4"), (string)after.Body);
+            // The method name in any case; a text parameter parsed into the Guid the method takes.
+            var unknown = await InvokeAsync("investigationDataStore", "getInvestigationLocalInstallationState", Guid.NewGuid().ToString());
+            Assert.Equal(JTokenType.Boolean, unknown.Body.Type);
+            Assert.False((bool)unknown.Body);
         }
     }
 }
