@@ -80,10 +80,14 @@ namespace Tormenex.Tests
             await Task.Delay(300);
             Assert.Same(detail, HostScreen.CurrentPage.BindingContext);
             Assert.Equal("Alice", AppHost.Resolve<TeamPlayerAuthentication>().AuthInfo.PlayerName);
+            Assert.NotEqual(MediaElementState.Playing, video.CurrentState);
+            Assert.DoesNotContain(video, root.Children);
 
+            // Back returns to the same home page, its video put back in place and playing.
             await AppHost.OnMainAsync(() => detail.NavigateBackCommand.Execute());
+            Assert.Same(mainPage, await AppHost.WaitForPageAsync<MainPage>());
             await AppHost.WaitUntilAsync(() => video.CurrentState == MediaElementState.Playing);
-            Assert.Contains(video, root.Children);
+            Assert.Same(video, root.Children[1]);
 
             await AppHost.OnMainAsync(() => main.StartGameCommand.Execute());
             await AppHost.AnswerNextDialogAsync("Scan billet");

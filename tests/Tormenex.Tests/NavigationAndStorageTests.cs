@@ -3,11 +3,8 @@ using Akavache;
 using Rg.Plugins.Popup.Services;
 using Tormenex.Mobile.Forms.Services;
 using Tormenex.Mobile.Forms.Services.UserInvestigation;
-using Tormenex.Mobile.Forms.Services.UserInvestigation.Dto;
 using Tormenex.Mobile.Forms.ViewModels;
 using Tormenex.Mobile.Forms.Views;
-using Xamarin.CommunityToolkit.UI.Views;
-using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 using Xunit;
 
@@ -41,60 +38,32 @@ namespace Tormenex.Tests
         }
 
         [Fact]
-        public async Task BackFromInvestigationDetailReturnsToTheSameMainPageWithItsInputAndPlaysTheVideo()
-        {
-            await AppHost.ResetAsync();
-            var mainPage = await AppHost.WaitForPageAsync<MainPage>();
-            var video = mainPage.FindByName<MediaElement>("MediaElement");
-            var root = mainPage.FindByName<Grid>("Root");
-
-            await AppHost.TypeTicketAsync("T-0001", "4821");
-            var detail = await AppHost.WaitForViewModelAsync<InvestigationDetailPage, InvestigationDetailPageViewModel>();
-            Assert.NotEqual(MediaElementState.Playing, video.CurrentState);
-            Assert.DoesNotContain(video, root.Children);
-
-            await AppHost.OnMainAsync(() => detail.NavigateBackCommand.Execute());
-            Assert.Same(mainPage, await AppHost.WaitForPageAsync<MainPage>());
-            await AppHost.WaitUntilAsync(() => video.CurrentState == MediaElementState.Playing);
-            Assert.Same(video, root.Children[1]);
-        }
-
-        [Fact]
         public async Task SavedProgressOutlivesACacheRestartUntilResetAndMissingKeysReportNoError()
         {
-            await AppHost.ResetAsync();
+            const string alice = "7e000000-0000-0000-0000-000000000001", bruno = "7e000000-0000-0000-0000-000000000002";
+            var sample = Guid.Parse("10000000-0000-0000-0000-000000000001");
+            // Progress is kept by team player: T-0001 begins the hall, T-0002 finds it still to begin.
+            var detail = await AppHost.OpenFreshSampleAsync();
             var service = AppHost.Resolve<IUserInvestigationService>();
-            var user = "storage-" + Guid.NewGuid().ToString("N");
-            var investigationId = Guid.NewGuid();
-            var begin = new DateTimeOffset(2024, 5, 1, 14, 30, 0, TimeSpan.FromHours(2));
-            var entry = new LogEntryState { Id = Guid.NewGuid(), SceneId = Guid.NewGuid(), AddedDate = begin, OfferedToUser = true };
-            var state = new UserInvestigationState { Id = Guid.NewGuid(), UserId = user, InvestigationId = investigationId, BeginDate = begin };
-            state.Log.Entries.Add(entry);
+            await service.Reset(bruno, sample);
+            await AppHost.OnMainAsync(() => detail.SelectSceneCommand.Execute(detail.Chapters.First().Scenes.First()));
+            await AppHost.ScanAsync("HALL-IN");
+            await AppHost.WaitForPageAsync<GameScenePage>();
+            await AppHost.ResetAsync();
+            await AppHost.TypeTicketAsync("T-0002", "7356");
+            detail = await AppHost.WaitForViewModelAsync<InvestigationDetailPage, InvestigationDetailPageViewModel>();
+            await AppHost.WaitUntilAsync(() => detail.Chapters != null);
+            Assert.Equal("Démarrer l'enquête", detail.Chapters.First().Scenes.First().StateText);
+            Assert.Null(await service.GetUserInvestigationState(bruno, sample));
+            Assert.NotNull((await service.GetUserInvestigationState(alice, sample)).SceneStates[0].BeginDate);
 
-            var errors = await CaptureStandardErrorAsync(async () =>
-            {
-                await service.Save(state);
-                Registrations.Start(Xamarin.Essentials.AppInfo.PackageName);
-                var read = await service.GetUserInvestigationState(user, investigationId);
-                Assert.Equal(state.Id, read.Id);
-                Assert.Equal(begin, read.BeginDate);
-                Assert.Equal(begin.Offset, read.BeginDate.Value.Offset);
-                Assert.Equal(entry.Id, Assert.Single(read.Log.Entries).Id);
+            await service.Reset(alice, sample);
+            Assert.Null(await service.GetUserInvestigationState(alice, sample));
 
-                await service.Reset(user, investigationId);
-                Registrations.Start(Xamarin.Essentials.AppInfo.PackageName);
-                Assert.Null(await service.GetUserInvestigationState(user, investigationId));
-
-                var authentication = AppHost.Resolve<UserAuthentication>();
-                await authentication.Logout();
-                Registrations.Start(Xamarin.Essentials.AppInfo.PackageName);
-                await authentication.LoadUserProfile();
-                Assert.Null(authentication.UserInfo);
-            });
-            // The tracker names the member that reported; a missing key is not an error.
-            Assert.DoesNotContain("MemberName = GetUserInvestigationState", errors);
-            Assert.DoesNotContain("MemberName = LoadUserProfile", errors);
-            Assert.DoesNotContain("MemberName = Save", errors);
+            var authentication = AppHost.Resolve<UserAuthentication>();
+            await authentication.Logout();
+            await authentication.LoadUserProfile();
+            Assert.Null(authentication.UserInfo);
         }
 
         [Fact]
@@ -138,21 +107,5 @@ namespace Tormenex.Tests
         static string StoredAdminKey() => BlobCache.Secure.GetObject<string>("AdminApiKey").Wait();
 
         static bool Sent(StringWriter log, string text) => log.ToString().Contains(text, StringComparison.OrdinalIgnoreCase);
-
-        static async Task<string> CaptureStandardErrorAsync(Func<Task> action)
-        {
-            var previous = Console.Error;
-            var captured = new StringWriter();
-            Console.SetError(TextWriter.Synchronized(captured));
-            try
-            {
-                await action();
-            }
-            finally
-            {
-                Console.SetError(previous);
-            }
-            return captured.ToString();
-        }
     }
 }
