@@ -26,7 +26,33 @@ namespace Tormenex.Tests
         [Fact]
         public async Task InstallingTheSamplePackageListsItsChaptersAndKeepsItsVersion()
         {
+            // Uninstalled first, so that it installs whatever ran before.
             var detail = await AppHost.OpenInstalledSampleAsync();
+            await AppHost.OnMainAsync(() => detail.UninstallCommand.Execute());
+            await AppHost.AnswerNextDialogAsync("OK");
+            Assert.False(detail.IsInstalled);
+
+            // The page is busy installing and its progress rises above 0 before it shows the chapters.
+            var seen = new List<string>();
+            detail.PropertyChanged += (sender, e) =>
+            {
+                lock (seen)
+                {
+                    if (e.PropertyName == nameof(detail.IsInstalling) && detail.IsInstalling)
+                        seen.Add("installing");
+                    else if (e.PropertyName == nameof(detail.InstallProgress) && detail.InstallProgress > 0)
+                        seen.Add("progress");
+                    else if (e.PropertyName == nameof(detail.Chapters))
+                        seen.Add("chapters");
+                }
+            };
+            await AppHost.OnMainAsync(() => detail.InstallInvestigationCommand.Execute());
+            await AppHost.WaitUntilAsync(() => detail.IsInstalled == true);
+            lock (seen)
+            {
+                Assert.Equal("installing", seen[0]);
+                Assert.InRange(seen.IndexOf("progress"), 1, seen.IndexOf("chapters") - 1);
+            }
 
             Assert.Equal(2, detail.Chapters.Count());
             var store = AppHost.Resolve<Tormenex.Mobile.Forms.Services.InvestigationDataStore.InvestigationDataStore>();
