@@ -14,8 +14,6 @@ namespace Android.Nfc
         NfcF = 4,
         NfcV = 8,
         NfcBarcode = 16,
-        SkipNdefCheck = 128,
-        NoPlatformSounds = 256,
     }
 
     public sealed class NfcAdapter : Java.Lang.Object

@@ -82,9 +82,7 @@ namespace Android.Webkit
 
     public class SslErrorHandler : Java.Lang.Object
     {
-        public bool IsCancelled { get; private set; }
-
-        public void Cancel() => IsCancelled = true;
+        public void Cancel() { }
     }
 
     public class WebViewClient : Java.Lang.Object

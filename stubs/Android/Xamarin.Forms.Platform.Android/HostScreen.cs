@@ -35,9 +35,6 @@ namespace Xamarin.Forms.Platform.Android
         static bool s_refreshing;
         static bool s_dirty;
 
-        // Each line printed, as it is printed.
-        public static event Action<string> LineWritten;
-
         public static IReadOnlyList<string> Lines
         {
             get { lock (s_lock) return s_lines.ToArray(); }
@@ -84,7 +81,6 @@ namespace Xamarin.Forms.Platform.Android
         {
             lock (s_lock) s_lines.Add(line);
             Console.WriteLine(line);
-            LineWritten?.Invoke(line);
         }
 
         internal static void Attach(Application application, Context context)

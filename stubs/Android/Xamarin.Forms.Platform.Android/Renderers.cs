@@ -15,13 +15,7 @@ namespace Xamarin.Forms.Platform.Android
 
     public class ElementChangedEventArgs<TElement> : EventArgs where TElement : Element
     {
-        public ElementChangedEventArgs(TElement oldElement, TElement newElement)
-        {
-            OldElement = oldElement;
-            NewElement = newElement;
-        }
-
-        public TElement OldElement { get; }
+        public ElementChangedEventArgs(TElement oldElement, TElement newElement) => NewElement = newElement;
 
         public TElement NewElement { get; }
     }

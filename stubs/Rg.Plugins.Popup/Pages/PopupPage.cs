@@ -1,5 +1,4 @@
 // Stand-in for Rg.Plugins.Popup: the popup page, a ContentPage shown above the current page.
-using Rg.Plugins.Popup.Services;
 using Rg.Plugins.Popup.Settings;
 using Xamarin.Forms;
 
@@ -15,13 +14,6 @@ namespace Rg.Plugins.Popup.Pages
         {
             get => (bool)GetValue(CloseWhenBackgroundIsClickedProperty);
             set => SetValue(CloseWhenBackgroundIsClickedProperty, value);
-        }
-
-        // A tap outside the content (sent by the host): closes the popup when allowed.
-        public void SendBackgroundClick()
-        {
-            if (CloseWhenBackgroundIsClicked && PopupNavigation.Instance.PopupStack.Contains(this))
-                _ = PopupNavigation.Instance.RemovePageAsync(this);
         }
 
         // False lets the host pop the popup on a hardware back press.
