@@ -116,6 +116,29 @@ namespace Tormenex.Tests
             });
         }
 
+        // Clue EMPREINTE typed in the analysis tab, its choice "Interroger le majordome" picked, both dialogs closed.
+        public static async Task FindFootprintsAsync(GameScenePageViewModel scene)
+        {
+            await OnMainAsync(() => scene.AnalysisScreenViewModel.ManualInputCommand.Execute());
+            await TypeAsync("EMPREINTE");
+            await CloseClueDialogAsync("Interroger le majordome");
+            await CloseClueDialogAsync();
+            await WaitUntilAsync(() => scene.SceneCompletionPercent == 33);
+        }
+
+        public static async Task<CommonDialogPageViewModel> CloseClueDialogAsync(string choice = null)
+        {
+            var dialog = await WaitForViewModelAsync<CommonDialogPage, CommonDialogPageViewModel>();
+            await OnMainAsync(() =>
+            {
+                if (choice != null)
+                    dialog.SelectChoiceCommand.Execute(dialog.Choices.Single(c => c.Content.Name == choice));
+                dialog.ValidateCommand.Execute();
+            });
+            await WaitUntilAsync(() => HostScreen.CurrentPage?.BindingContext != dialog);
+            return dialog;
+        }
+
         /// <summary>The sample from ticket T-0001 with its progress cleared by the detail page's reset.</summary>
         public static async Task<InvestigationDetailPageViewModel> OpenFreshSampleAsync()
         {

@@ -16,7 +16,6 @@ using Tormenex.Mobile.Forms.Services.Multiplayer;
 using Tormenex.Mobile.Forms.ViewModels;
 using Tormenex.Mobile.Forms.Views;
 using Xamarin.Forms;
-using Xamarin.Forms.Platform.Android;
 using Xunit;
 using ZXing.Net.Mobile.Forms;
 
@@ -88,19 +87,7 @@ namespace Tormenex.Tests
         {
             // The host finds the footprints in the hall, then keeps broadcasting its state (the one app here plays both parts).
             var played = await EnterHallAsHostAsync();
-            await AppHost.OnMainAsync(() => played.AnalysisScreenViewModel.ManualInputCommand.Execute());
-            await AppHost.TypeAsync("EMPREINTE");
-            foreach (var choice in new[] { "Interroger le majordome", null })
-            {
-                var dialog = await AppHost.WaitForViewModelAsync<CommonDialogPage, CommonDialogPageViewModel>();
-                await AppHost.OnMainAsync(() =>
-                {
-                    if (choice != null)
-                        dialog.SelectChoiceCommand.Execute(dialog.Choices.Single(c => c.Content.Name == choice));
-                    dialog.ValidateCommand.Execute();
-                });
-                await AppHost.WaitUntilAsync(() => HostScreen.CurrentPage?.BindingContext != dialog);
-            }
+            await AppHost.FindFootprintsAsync(played);
             var hostLog = await AppHost.Resolve<IGameService>().GetLogEntries();
             Assert.NotEmpty(hostLog);
             await LeaveSceneAsync(played);

@@ -33,7 +33,7 @@ namespace Tormenex.Tests
             await AnalyseBodyAsync(scene, "Lèvres bleutées", "Tête", "Bouche");
             Assert.Equal("Rien d'intéressant", (await AppHost.AnswerNextDialogAsync("OK")).Title);
             await AnalyseBodyAsync(scene, "Pupilles dilatées", "Tête", "Yeux");
-            Assert.Equal("Analyse des yeux", (await CloseClueDialogAsync()).Title);
+            Assert.Equal("Analyse des yeux", (await AppHost.CloseClueDialogAsync()).Title);
             await AnalyseBodyAsync(scene, "Pupilles dilatées", "Tête", "Yeux");
             Assert.Equal("Indice déjà relevé", (await AppHost.AnswerNextDialogAsync("OK")).Title);
             Assert.Equal(33, scene.SceneCompletionPercent);
@@ -63,14 +63,14 @@ namespace Tormenex.Tests
         {
             var page = await EnterHallAsync();
             var inventory = Vm(page).InventoryScreenViewModel;
-            await FindFootprintsAsync(page);
+            await AppHost.FindFootprintsAsync(Vm(page));
             await ShowTabAsync(page, "0", () => inventory.InventoryItems);
             var notebook = inventory.InventoryItems.Single(i => i.Name == "Carnet");
             Assert.True(notebook.IsNew);
 
             await AppHost.OnMainAsync(() => inventory.OpenObjectCommand.Execute(notebook));
             Assert.Equal("Carnet", (await AppHost.AnswerNextDialogAsync("Cliquez ici pour inspecter")).Title);
-            Assert.Equal("Le carnet", (await CloseClueDialogAsync()).Title);
+            Assert.Equal("Le carnet", (await AppHost.CloseClueDialogAsync()).Title);
             await AppHost.WaitUntilAsync(() => !inventory.InventoryItems.Single(i => i.Name == "Carnet").IsNew);
             await AppHost.OnMainAsync(() => inventory.OpenObjectCommand.Execute(inventory.InventoryItems.Single(i => i.Name == "Carnet")));
             Assert.Empty(HostScreen.PendingDialogs);
@@ -85,7 +85,7 @@ namespace Tormenex.Tests
         {
             var page = await EnterHallAsync();
             var inventory = Vm(page).InventoryScreenViewModel;
-            await FindFootprintsAsync(page);
+            await AppHost.FindFootprintsAsync(Vm(page));
             await ShowTabAsync(page, "0", () => inventory.InventoryItems);
 
             var box = await OpenLockAsync(inventory, "Coffret", "0000");
@@ -93,7 +93,7 @@ namespace Tormenex.Tests
             Assert.Equal(Keyboard.Numeric, box.Keyboard);
             Assert.Equal("Code invalide", (await AppHost.AnswerNextDialogAsync("OK")).Title);
             await OpenLockAsync(inventory, "Coffret", "1234");
-            Assert.Equal("Le coffret s'ouvre", (await CloseClueDialogAsync()).Title);
+            Assert.Equal("Le coffret s'ouvre", (await AppHost.CloseClueDialogAsync()).Title);
             await AppHost.WaitUntilAsync(() => !inventory.InventoryItems.Single(i => i.Name == "Coffret").IsNew);
         }
 
@@ -101,7 +101,7 @@ namespace Tormenex.Tests
         public async Task LogbookPushesItsEntriesWithTeamAndPlayerNamesToTheWebView()
         {
             var page = await EnterHallAsync();
-            await FindFootprintsAsync(page);
+            await AppHost.FindFootprintsAsync(Vm(page));
             var scripts = WatchLogScripts(page);
             await TapTabAsync(page, "1");
             await AppHost.WaitUntilAsync(() => scripts.Count > 0);
@@ -119,7 +119,7 @@ namespace Tormenex.Tests
         {
             var page = await EnterHallAsync();
             var people = Vm(page).PeopleScreenViewModel;
-            await FindFootprintsAsync(page);
+            await AppHost.FindFootprintsAsync(Vm(page));
             var listed = await ShowTabAsync(page, "3", () => people.PeopleMatchings);
             var hat = Assert.Single(listed.AnonymousPeople);
             // A second tap on the person chosen first drops the choice.
@@ -155,7 +155,7 @@ namespace Tormenex.Tests
 
             await TapTabAsync(page, "2");
             await AnalyseBodyAsync(scene, "Pupilles dilatées", "Tête", "Yeux");
-            await CloseClueDialogAsync();
+            await AppHost.CloseClueDialogAsync();
             await TapTabAsync(page, "4");
             await AppHost.WaitUntilAsync(() => questions.Questions.Count == 1);
             var question = questions.Questions[0];
@@ -185,12 +185,12 @@ namespace Tormenex.Tests
                 await AppHost.WaitUntilAsync(() => Card(detail, "Le jardin").StateText == "Démarrer l'enquête");
                 page = await EnterSceneAsync(detail, "Le jardin", null);
 
-                var witness = await CloseClueDialogAsync();
+                var witness = await AppHost.CloseClueDialogAsync();
                 Assert.Equal("Un témoin", witness.Title);
                 Assert.Equal("La femme en noir vous interpelle.", witness.Message);
                 Environment.SetEnvironmentVariable("TORMENEX_POSITION", "48.86,2.34");
-                Assert.Equal("La serre", (await CloseClueDialogAsync()).Title);
-                Assert.Equal("Le jardinier", (await CloseClueDialogAsync()).Title);
+                Assert.Equal("La serre", (await AppHost.CloseClueDialogAsync()).Title);
+                Assert.Equal("Le jardinier", (await AppHost.CloseClueDialogAsync()).Title);
                 await AppHost.WaitUntilAsync(() => Vm(page).SceneCompletionPercent == 100);
             }
             finally
@@ -246,29 +246,6 @@ namespace Tormenex.Tests
         // The player taps a tab of the scene's tab bar.
         static Task TapTabAsync(GameScenePage page, string index) => AppHost.OnMainAsync(() =>
             ((Grid)page.Content).Children.OfType<GameSceneTabBar>().Single().TabItemTappedCommand.Execute(index));
-
-        // Clue EMPREINTE typed in the analysis tab, its choice "Interroger le majordome" picked, both dialogs closed.
-        static async Task FindFootprintsAsync(GameScenePage page)
-        {
-            await AppHost.OnMainAsync(() => Vm(page).AnalysisScreenViewModel.ManualInputCommand.Execute());
-            await AppHost.TypeAsync("EMPREINTE");
-            await CloseClueDialogAsync("Interroger le majordome");
-            await CloseClueDialogAsync();
-            await AppHost.WaitUntilAsync(() => Vm(page).SceneCompletionPercent == 33);
-        }
-
-        static async Task<CommonDialogPageViewModel> CloseClueDialogAsync(string choice = null)
-        {
-            var dialog = await AppHost.WaitForViewModelAsync<CommonDialogPage, CommonDialogPageViewModel>();
-            await AppHost.OnMainAsync(() =>
-            {
-                if (choice != null)
-                    dialog.SelectChoiceCommand.Execute(dialog.Choices.Single(c => c.Content.Name == choice));
-                dialog.ValidateCommand.Execute();
-            });
-            await AppHost.WaitUntilAsync(() => HostScreen.CurrentPage?.BindingContext != dialog);
-            return dialog;
-        }
 
         static async Task AnalyseBodyAsync(GameScenePageViewModel scene, string aspect, params string[] path)
         {
