@@ -22,7 +22,7 @@ namespace Tormenex.Tests
         static readonly Guid Sample = Id("10", 1);
 
         [Fact]
-        public async Task ScenesUnlockInChapterThenSceneOrderAndALockedOrEndedSceneIsRefused()
+        public async Task ScenesUnlockInChapterThenSceneOrderAndABegunSceneResumesWithoutItsCode()
         {
             var game = await FreshSampleAsync();
             using var dialogs = new Recorder(game);
@@ -147,7 +147,7 @@ namespace Tormenex.Tests
         }
 
         [Fact]
-        public async Task AutomaticCluesFireAfterTheirTimeOrAfterTheirEntriesHaveBeenHeldForItAndOnlyWhenTheDialogAccepts()
+        public async Task AutomaticCluesFireAfterTheirTimeOrAfterTheirEntriesHaveBeenHeldForIt()
         {
             var game = await FreshSampleAsync();
             var position = Environment.GetEnvironmentVariable("TORMENEX_POSITION");

@@ -38,7 +38,7 @@ namespace Tormenex.Tests
         }
 
         [Fact]
-        public async Task SavedProgressOutlivesACacheRestartUntilResetAndMissingKeysReportNoError()
+        public async Task SavedProgressIsKeptByTeamPlayerUntilResetAndMissingKeysReportNoError()
         {
             const string alice = "7e000000-0000-0000-0000-000000000001", bruno = "7e000000-0000-0000-0000-000000000002";
             var sample = Guid.Parse("10000000-0000-0000-0000-000000000001");
