@@ -276,7 +276,7 @@ namespace Xamarin.Forms.Platform.Android
 
         static T Find<T>(Element element) where T : Element
         {
-            if (element is VisualElement visual && !visual.IsVisible)
+            if (Hidden(element))
                 return null;
             return element as T ?? ((IElementController)element).LogicalChildren.Select(Find<T>).FirstOrDefault(found => found != null);
         }
@@ -295,7 +295,7 @@ namespace Xamarin.Forms.Platform.Android
         // shows its own text, else the texts inside it, else its image, and only its inner targets follow.
         static void Print(Element element, int depth, bool inTarget)
         {
-            if (element is VisualElement visual && !visual.IsVisible)
+            if (Hidden(element))
                 return;
             var indent = new string(' ', depth * 2);
             if (element is ListView list)
@@ -308,8 +308,7 @@ namespace Xamarin.Forms.Platform.Android
                 }
                 return;
             }
-            var isTarget = element is Button || element is InputView
-                || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
+            var isTarget = IsTarget(element);
             if (isTarget)
             {
                 var text = Describe(element) ?? Join(Texts(element));
@@ -322,6 +321,12 @@ namespace Xamarin.Forms.Platform.Android
             foreach (var child in ((IElementController)element).LogicalChildren)
                 Print(child, depth + 1, inTarget || isTarget);
         }
+
+        static bool Hidden(Element element) => element is VisualElement visual && !visual.IsVisible;
+
+        // What answers a tap or takes text.
+        static bool IsTarget(Element element) => element is Button || element is InputView
+            || element is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any();
 
         static int Number(object target)
         {
@@ -358,8 +363,7 @@ namespace Xamarin.Forms.Platform.Android
         {
             foreach (var child in ((IElementController)element).LogicalChildren)
             {
-                if (child is VisualElement visual && !visual.IsVisible
-                    || child is Button || child is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any())
+                if (Hidden(child) || IsTarget(child))
                     continue;
                 yield return child;
                 foreach (var inner in Inside(child))
