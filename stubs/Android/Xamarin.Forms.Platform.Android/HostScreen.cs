@@ -350,7 +350,13 @@ namespace Xamarin.Forms.Platform.Android
             WebView webView => "web view " + (webView.Source as UrlWebViewSource)?.Url,
             MediaElement media => $"video {media.Source} ({(media.CurrentState == MediaElementState.Playing ? "playing" : "not playing")})",
             Map map => "map: " + string.Join("; ", map.Pins.Select(pin => $"{pin.Label} ({pin.Position.Latitude}, {pin.Position.Longitude})")),
-            ZXingScannerView scanner => scanner.IsScanning ? "camera (scanning)" : "camera",
+            ZXingScannerView scanner => (scanner.IsScanning, scanner.IsTorchOn) switch
+            {
+                (true, true) => "camera (scanning, torch on)",
+                (true, false) => "camera (scanning)",
+                (false, true) => "camera (torch on)",
+                _ => "camera",
+            },
             _ => null,
         };
 
