@@ -58,16 +58,23 @@ namespace Tormenex.Tests
 
             var settings = web.Settings;
             Assert.False(settings.MediaPlaybackRequiresUserGesture());
-            Assert.Equal(MixedContentHandling.AlwaysAllow, settings.MixedContentMode);
+            Assert.Equal(MixedContentHandling.NeverAllow, settings.MixedContentMode);
             Assert.True(settings.AllowFileAccess && settings.AllowContentAccess);
-            Assert.True(settings.AllowFileAccessFromFileURLs && settings.AllowUniversalAccessFromFileURLs);
+            Assert.False(settings.AllowFileAccessFromFileURLs || settings.AllowUniversalAccessFromFileURLs);
             Assert.True(settings.DomStorageEnabled && settings.JavaScriptEnabled && settings.JavaScriptCanOpenWindowsAutomatically);
             Assert.False(settings.SafeBrowsingEnabled);
 
             Assert.IsType<CustomWebViewClient>(web.WebViewClient);
-            var request = new PermissionRequest(new[] { "android.webkit.resource.VIDEO_CAPTURE", "android.webkit.resource.AUDIO_CAPTURE" });
-            Assert.IsType<CustomWebViewChrome>(web.WebChromeClient).OnPermissionRequest(request);
-            Assert.Equal(request.GetResources(), request.GrantedResources);
+            // The camera and microphone go to the app's own pages on its local server, and to no other origin.
+            var resources = new[] { "android.webkit.resource.VIDEO_CAPTURE", "android.webkit.resource.AUDIO_CAPTURE" };
+            var request = new PermissionRequest("http://127.0.0.1:59002/", resources);
+            var chrome = Assert.IsType<CustomWebViewChrome>(web.WebChromeClient);
+            chrome.OnPermissionRequest(request);
+            Assert.Equal(resources, request.GrantedResources);
+            var other = new PermissionRequest("https://pages.example/", resources);
+            chrome.OnPermissionRequest(other);
+            Assert.True(other.Denied);
+            Assert.Null(other.GrantedResources);
 
             // The pages' Forms effect "Tormenex.WebViewEffect" resolves to the head's platform effect.
             Assert.IsType<WebViewEffect>(Effect.Resolve("Tormenex.WebViewEffect"));

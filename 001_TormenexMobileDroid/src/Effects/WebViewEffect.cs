@@ -27,7 +27,11 @@ namespace Tormenex.Mobile.Droid.Effects
         {
             try
             {
-                request.Grant(request.GetResources());
+                // Only the app's own pages, served by its local server, get what they ask for.
+                if (request.Origin?.Host == "127.0.0.1" && request.Origin.Port == Tormenex.Mobile.Forms.Constants.LocalHttpServerPort)
+                    request.Grant(request.GetResources());
+                else
+                    request.Deny();
             }
             catch (Exception ex)
             {

@@ -22,10 +22,10 @@ namespace Tormenex.Mobile.Droid.Renderers
                 if (e.NewElement != null)
                 {
                     Control.Settings.SetMediaPlaybackRequiresUserGesture(false);
-                    Control.Settings.MixedContentMode = MixedContentHandling.AlwaysAllow;
+                    Control.Settings.MixedContentMode = MixedContentHandling.NeverAllow;
                     Control.Settings.AllowFileAccess = true;
-                    Control.Settings.AllowFileAccessFromFileURLs = true;
-                    Control.Settings.AllowUniversalAccessFromFileURLs = true;
+                    Control.Settings.AllowFileAccessFromFileURLs = false;
+                    Control.Settings.AllowUniversalAccessFromFileURLs = false;
                     Control.Settings.AllowContentAccess = true;
                     Control.Settings.DomStorageEnabled = true;
                     Control.Settings.JavaScriptEnabled = true;

@@ -45,12 +45,12 @@ namespace Tormenex.Mobile.Droid.Services
 
         public async Task<List<string>> Listen(CancellationToken ct)
         {
-            _tcs = new TaskCompletionSource<List<string>>();
+            var tcs = _tcs = new TaskCompletionSource<List<string>>();
 
             var nfcAdapter = NfcAdapter.GetDefaultAdapter(Xamarin.Essentials.Platform.AppContext);
-            using (ct.Register(() => { _tcs.TrySetCanceled(); })) //Register cacels tcs
+            using (ct.Register(() => { tcs.TrySetCanceled(); })) //Register cancels this listen's tcs
             {
-                return await _tcs.Task;
+                return await tcs.Task;
             }
         }
 

@@ -1,4 +1,4 @@
-// Stand-in for Android.Views, Android.Webkit and Android.Net.Http: a web view that keeps its settings and
+// Stand-in for Android.Views, Android.Webkit, Android.Net and Android.Net.Http: a web view that keeps its settings and
 // clients so that they can be read back; nothing is loaded or drawn.
 using Android.Content;
 
@@ -71,13 +71,23 @@ namespace Android.Webkit
     {
         readonly string[] _resources;
 
-        public PermissionRequest(string[] resources) => _resources = resources;
+        public PermissionRequest(string origin, string[] resources)
+        {
+            Origin = Android.Net.Uri.Parse(origin);
+            _resources = resources;
+        }
+
+        public Android.Net.Uri Origin { get; }
 
         public string[] GrantedResources { get; private set; }
+
+        public bool Denied { get; private set; }
 
         public string[] GetResources() => _resources;
 
         public void Grant(string[] resources) => GrantedResources = resources;
+
+        public void Deny() => Denied = true;
     }
 
     public class SslErrorHandler : Java.Lang.Object
@@ -99,6 +109,22 @@ namespace Android.Webkit
     public class WebChromeClient : Java.Lang.Object
     {
         public virtual void OnPermissionRequest(PermissionRequest request) { }
+    }
+}
+
+namespace Android.Net
+{
+    public class Uri : Java.Lang.Object
+    {
+        readonly System.Uri _uri;
+
+        Uri(System.Uri uri) => _uri = uri;
+
+        public string Host => _uri.Host;
+
+        public int Port => _uri.Port;
+
+        public static Uri Parse(string uriString) => new Uri(new System.Uri(uriString));
     }
 }
 
