@@ -1,4 +1,5 @@
-// Stand-in for EmbedIO's HTTP context, module and helper types (IHttpContext, IHttpResponse, IWebModule, HttpVerbs, MimeType, serializer delegates).
+// Stand-in for EmbedIO's HTTP context, module and helper types (IHttpContext, IHttpRequest, IHttpResponse, IWebModule, HttpException, HttpVerbs, MimeType, serializer delegates).
+using System.Collections.Specialized;
 using System.Net;
 using System.Text;
 
@@ -30,8 +31,17 @@ namespace EmbedIO
         string ContentType { get; set; }
     }
 
+    public interface IHttpRequest
+    {
+        NameValueCollection Headers { get; }
+
+        IPEndPoint RemoteEndPoint { get; }
+    }
+
     public interface IHttpContext
     {
+        IHttpRequest Request { get; }
+
         IHttpResponse Response { get; }
 
         TextReader OpenRequestText();
@@ -65,8 +75,37 @@ namespace EmbedIO
             return path.StartsWith(BaseRoute + "/", StringComparison.Ordinal) ? path.Substring(BaseRoute.Length) : null;
         }
 
-        // Returns true when the module answered the request.
-        internal abstract Task<bool> HandleAsync(HttpContextImpl context, string relativePath);
+        public virtual bool IsFinalHandler => true;
+
+        protected virtual Task OnRequestAsync(IHttpContext context) => Task.CompletedTask;
+
+        // Returns true when the module answered the request; one that is not a final handler lets the next modules run.
+        internal virtual async Task<bool> HandleAsync(HttpContextImpl context, string relativePath)
+        {
+            await OnRequestAsync(context).ConfigureAwait(false);
+            return IsFinalHandler;
+        }
+    }
+
+    // Thrown by a module to answer the request with a status code.
+    public class HttpException : Exception
+    {
+        HttpException(int statusCode) => StatusCode = statusCode;
+
+        public int StatusCode { get; }
+
+        public static HttpException Forbidden() => new HttpException(403);
+    }
+
+    internal sealed class HttpRequestImpl : IHttpRequest
+    {
+        readonly HttpListenerRequest _request;
+
+        public HttpRequestImpl(HttpListenerRequest request) => _request = request;
+
+        public NameValueCollection Headers => _request.Headers;
+
+        public IPEndPoint RemoteEndPoint => _request.RemoteEndPoint;
     }
 
     internal sealed class HttpResponseImpl : IHttpResponse
@@ -101,6 +140,8 @@ namespace EmbedIO
         public string Path { get; }
 
         public HttpListenerRequest Request => ListenerContext.Request;
+
+        IHttpRequest IHttpContext.Request => new HttpRequestImpl(Request);
 
         public HttpListenerResponse RawResponse => ListenerContext.Response;
 

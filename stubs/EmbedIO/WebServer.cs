@@ -115,6 +115,10 @@ namespace EmbedIO
                 if (!handled)
                     context.SendStatus(404);
             }
+            catch (HttpException e) when (!context.HeadersSent)
+            {
+                context.SendStatus(e.StatusCode);
+            }
             catch (Exception)
             {
                 // A failing handler answers 500 (or drops a response already under way) and the server goes on.

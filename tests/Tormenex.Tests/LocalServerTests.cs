@@ -1,4 +1,5 @@
 using System.Net;
+using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
 using Newtonsoft.Json;
@@ -105,6 +106,26 @@ namespace Tormenex.Tests
             {
                 await Assert.ThrowsAsync<HttpRequestException>(() => s_http.GetAsync("/_resources/reactjs/index.html"));
                 await Assert.ThrowsAsync<WebSocketException>(() => AppHost.ReceiveJsonAsync(before));
+
+                // Another program takes the port meanwhile: coming back, the app reports that its server could not start.
+                var errors = new StringWriter();
+                var stderr = Console.Error;
+                var taken = new TcpListener(IPAddress.Any, 59002);
+                taken.Start();
+                Console.SetError(errors);
+                try
+                {
+                    AppHost.Activity.PerformStart();
+                    AppHost.Activity.PerformResume();
+                    await AppHost.WaitUntilAsync(() => errors.ToString().Contains("HttpListenerException"));
+                    AppHost.Activity.PerformPause();
+                    AppHost.Activity.PerformStop();
+                }
+                finally
+                {
+                    Console.SetError(stderr);
+                    taken.Stop();
+                }
             }
             finally
             {
@@ -131,6 +152,15 @@ namespace Tormenex.Tests
             var name = "served-" + Guid.NewGuid().ToString("N") + ".json";
             File.WriteAllText(Path.Combine(FileSystem.AppDataDirectory, name), "{\"ok\":true}");
             Assert.Equal("{\"ok\":true}", await s_http.GetStringAsync("/_appData/" + name));
+
+            // Another host gets the page but not the app data or the game logic API; nor does a page of another origin.
+            using var lan = new HttpClient { BaseAddress = new Uri("http://10.213.0.1:59002"), Timeout = AppHost.Timeout };
+            Assert.Equal(HttpStatusCode.OK, (await lan.GetAsync("/_resources/reactjs/index.html")).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await lan.GetAsync("/_appData/" + name)).StatusCode);
+            Assert.Equal(HttpStatusCode.Forbidden, (await lan.PostAsync("/api/gameLogic/verifyTicket", new StringContent("{}"))).StatusCode);
+            var foreign = new HttpRequestMessage(HttpMethod.Post, "/api/gameLogic/verifyTicket") { Content = new StringContent("{}") };
+            foreign.Headers.Add("Origin", "https://pages.example");
+            Assert.Equal(HttpStatusCode.Forbidden, (await s_http.SendAsync(foreign)).StatusCode);
             File.Delete(Path.Combine(FileSystem.AppDataDirectory, name));
         }
 

@@ -191,14 +191,19 @@ namespace Tormenex.Tests
             await AppHost.OnMainAsync(() => analysis.NfcCommand.Execute());
             await AppHost.WaitUntilAsync(() => analysis.IsNfcScanRunning);
 
-            var payload = new byte[] { 2, (byte)'f', (byte)'r' }.Concat(Encoding.UTF8.GetBytes("EMPREINTE")).ToArray();
-            var text = new NdefRecord(NdefRecord.TnfWellKnown, NdefRecord.RtdText.ToArray(), null, payload);
-            Assert.True(NfcAdapter.GetDefaultAdapter(Xamarin.Essentials.Platform.AppContext).DeliverTag(new Tag(new NdefMessage(new[] { text }))));
+            static NdefRecord Text(string code) => new NdefRecord(NdefRecord.TnfWellKnown, NdefRecord.RtdText.ToArray(), null,
+                new byte[] { 2, (byte)'f', (byte)'r' }.Concat(Encoding.UTF8.GetBytes(code)).ToArray());
+            Assert.True(NfcAdapter.GetDefaultAdapter(Xamarin.Essentials.Platform.AppContext).DeliverTag(new Tag(new NdefMessage(new[] { Text("EMPREINTE"), Text("AVEU") }))));
 
             Assert.Equal("Des empreintes", (await AppHost.WaitForViewModelAsync<CommonDialogPage, CommonDialogPageViewModel>()).Title);
             Assert.False(analysis.IsNfcScanRunning);
+            // The second text comes while the first is submitted: it is dropped, and the gate stays shut until the first ends.
+            await AppHost.OnMainAsync(() => { });
+            Assert.False(analysis.IsScanEnabled);
             await ValidateDialogAsync(0);
             await ValidateDialogAsync();
+            await AppHost.WaitUntilAsync(() => analysis.IsScanEnabled);
+            Assert.Empty(HostScreen.PendingDialogs);
         }
 
         static async Task<InvestigationDetailPageViewModel> ResetProgressAsync(InvestigationDetailPageViewModel detail)

@@ -53,7 +53,10 @@ namespace Tormenex.Tests
             await AppHost.WaitUntilAsync(() => analysis.FlashlightEnabled);
             await AppHost.OnMainAsync(() => analysis.ToggleFlashlightCommand.Execute());
             await AppHost.WaitUntilAsync(() => !analysis.FlashlightEnabled);
+            var changes = 0;
+            ((Grid)page.Content).Children.OfType<GameSceneTabBar>().Single().SelectedIndexChanged += (sender, index) => changes++;
             await TapTabAsync(page, "0");
+            Assert.Equal(1, changes);
             Assert.False(DeviceDisplay.KeepScreenOn);
             Assert.False(analysis.IsScanEnabled);
         }

@@ -18,6 +18,8 @@ namespace Tormenex.Mobile.Forms.Controls
 
         public event EventHandler<int> SelectedIndexChanged;
 
+        // Not woven: the property-changed callback alone calls OnSelectedIndexChanged.
+        [PropertyChanged.DoNotNotify]
         public int SelectedIndex
         {
             get { return (int) GetValue(SelectedIndexProperty); }

@@ -408,10 +408,11 @@ namespace Tormenex.Mobile.Forms.ViewModels
                 ScanObject = null;
 
                 // The flashlight is turned off in its own try, so a device without a flashlight is
-                // only tracked and does not produce an alert. FlashlightEnabled is not reset here.
+                // only tracked and does not produce an alert. FlashlightEnabled follows the light.
                 try
                 {
                     await Flashlight.TurnOffAsync();
+                    FlashlightEnabled = false;
                 }
                 catch (Exception e)
                 {
@@ -434,13 +435,16 @@ namespace Tormenex.Mobile.Forms.ViewModels
             // arrive off it and this updates bound properties.
             Device.BeginInvokeOnMainThread(async () =>
             {
+                var submitting = false;
                 try
                 {
                     // IsScanEnabled acts as a gate. While one clue is being submitted, further
-                    // scans are dropped rather than queued, and the finally reopens the gate.
+                    // scans are dropped rather than queued, and the call that closed the gate
+                    // reopens it in the finally.
                     if (IsScanEnabled)
                     {
                         IsScanEnabled = false;
+                        submitting = true;
                         string text = null;
                         if (parameter is Result result)
                         {
@@ -468,7 +472,8 @@ namespace Tormenex.Mobile.Forms.ViewModels
                 }
                 finally
                 {
-                    IsScanEnabled = true;
+                    if (submitting)
+                        IsScanEnabled = true;
                 }
             });
         }
@@ -570,6 +575,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
 
         private async void Nfc()
         {
+            CancellationTokenSource cts = null;
             try
             {
                 ScanObject = null;
@@ -589,7 +595,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
                     _ctsNfc.Dispose();
                 }
 
-                _ctsNfc = new CancellationTokenSource();
+                _ctsNfc = cts = new CancellationTokenSource();
 
                 // Each non-empty code returned by the listen is submitted in order. Because
                 // DataScanned runs on the main thread and is gated, codes that arrive while one is
@@ -612,8 +618,12 @@ namespace Tormenex.Mobile.Forms.ViewModels
             }
             finally
             {
-                IsNfcScanRunning = false;
-                ScanObject = new object();
+                // A listen started since then owns the flag and ScanObject.
+                if (_ctsNfc == null || _ctsNfc == cts)
+                {
+                    IsNfcScanRunning = false;
+                    ScanObject = new object();
+                }
             }
         }
 

@@ -7,11 +7,13 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using Prism.Ioc;
 using System;
+using System.Net;
 using System.Reflection;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Xamarin.Essentials;
+using Tormenex.Mobile.Forms.Services.ExceptionTracker;
 
 using GLC = Tormenex.Mobile.Forms.Services.EmbedIO.WebApi.GameLogic;
 using Unity.Lifetime;
@@ -53,8 +55,10 @@ namespace Tormenex.Mobile.Forms.Services.EmbedIO
                         .WithMode(HttpListenerMode.EmbedIO))
                         
                     .WithCors("*", "*", "*")
+                    .WithModule(new LocalRequestsModule("/api/gameLogic"))
                     .WithWebApi("/api/gameLogic", SerializeResponseJson, m => m.WithController(() => _containerProvider.Resolve<GLC.GameLogicApiController>()))
 					.WithModule(_gameLogicWebSocketModule)
+					.WithModule(new LocalRequestsModule("/_appData"))
 					.WithStaticFolder("/_appData", FileSystem.AppDataDirectory, false)
 					.WithEmbeddedResources("/_resources", GetType().Assembly, $"{nameof(Tormenex)}.{nameof(Mobile)}.{nameof(Forms)}.Resources"))
                 {
@@ -67,7 +71,7 @@ namespace Tormenex.Mobile.Forms.Services.EmbedIO
             }
             catch (Exception ex)
             {
-
+                _containerProvider.Resolve<IExceptionTracker>().TrackException(ex);
             }
         }
 
@@ -101,6 +105,29 @@ namespace Tormenex.Mobile.Forms.Services.EmbedIO
             
             using (var text = context.OpenResponseText(new UTF8Encoding(false)))
 				await text.WriteAsync(JsonConvert.SerializeObject(data, s_jsonSerializerSettings)).ConfigureAwait(false);
+        }
+    }
+
+    /// <summary>
+    /// Answers 403 to a request from another host, or from a page of another origin than the
+    /// app's own, so that only the app's pages reach the game logic API and its data folder.
+    /// </summary>
+    public class LocalRequestsModule : WebModuleBase
+    {
+        public LocalRequestsModule(string baseRoute) : base(baseRoute)
+        {
+        }
+
+        public override bool IsFinalHandler => false;
+
+        protected override Task OnRequestAsync(IHttpContext context)
+        {
+            var origin = context.Request.Headers["Origin"];
+            if (!IPAddress.IsLoopback(context.Request.RemoteEndPoint.Address)
+                || (origin != null && origin != $"http://127.0.0.1:{Constants.LocalHttpServerPort}"))
+                throw HttpException.Forbidden();
+
+            return Task.CompletedTask;
         }
     }
 

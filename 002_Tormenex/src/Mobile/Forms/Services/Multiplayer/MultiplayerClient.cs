@@ -30,6 +30,9 @@ public class MultiplayerClient
 
     private readonly List<(Guid id, uint index, uint max, byte[] data)> SplittedMessages = new();
 
+    // Parts are handled one at a time: each arrives in a task of its own.
+    private readonly SemaphoreSlim _splittedMessagesLock = new(1, 1);
+
 
     public async Task Listen(Action<BroadcastMessage, string, string> onMessageReceived, CancellationToken ct)
     {
@@ -57,43 +60,57 @@ public class MultiplayerClient
 
                         Task.Run(async () =>
                         {
-                            var receiveData = receiveResult.Buffer;
-
-                            var messageId = new Guid(receiveData.Take(16).ToArray());
-                            var messageIndex = BitConverter.ToUInt32(receiveData, 16);
-                            var messageMax = BitConverter.ToUInt32(receiveData, 20);
-                            var messageData = receiveData.Skip(24).ToArray();
-
-                            SplittedMessages.Add((messageId, messageIndex, messageMax, messageData));
-
-                            if (SplittedMessages.Count(o => o.id == messageId) == messageMax)
+                            await _splittedMessagesLock.WaitAsync();
+                            try
                             {
-                                var messageBuffer = SplittedMessages.Where(o => o.id == messageId).OrderBy(o => o.index)
-                                    .SelectMany(o => o.data).ToArray();
+                                var receiveData = receiveResult.Buffer;
 
+                                var messageId = new Guid(receiveData.Take(16).ToArray());
+                                var messageIndex = BitConverter.ToUInt32(receiveData, 16);
+                                var messageMax = BitConverter.ToUInt32(receiveData, 20);
+                                var messageData = receiveData.Skip(24).ToArray();
 
-                                var data = Encoding.UTF8.GetString(messageBuffer);
+                                // A part broadcast on several interfaces arrives more than once; it counts once.
+                                if (!SplittedMessages.Any(o => o.id == messageId && o.index == messageIndex))
+                                    SplittedMessages.Add((messageId, messageIndex, messageMax, messageData));
 
-                                var token = JObject.Parse(data);
-
-                                if (token != null)
+                                if (SplittedMessages.Count(o => o.id == messageId) == messageMax)
                                 {
-                                    var messageType = token.ToObject<BroadcastMessage>().Type;
+                                    var messageBuffer = SplittedMessages.Where(o => o.id == messageId).OrderBy(o => o.index)
+                                        .SelectMany(o => o.data).ToArray();
 
-                                    if (messageType == MessageType.UserInvestigationState.Id)
+
+                                    var data = Encoding.UTF8.GetString(messageBuffer);
+
+                                    var token = JObject.Parse(data);
+
+                                    if (token != null)
                                     {
-                                        var msg = token.ToObject<UserInvestigationStateMessage>();
+                                        var messageType = token.ToObject<BroadcastMessage>().Type;
 
-                                        msg.Origin = receiveResult.RemoteEndPoint.Address.ToString();
+                                        if (messageType == MessageType.UserInvestigationState.Id)
+                                        {
+                                            var msg = token.ToObject<UserInvestigationStateMessage>();
+
+                                            msg.Origin = receiveResult.RemoteEndPoint.Address.ToString();
 
 
-                                        await _gameService.LoadInvestigation(msg.UserInvestigationState);
-                                        _startSceneTask.GameService_LogChanged();
-                                        _startSceneTask.GameService_QuestionsChanged();
+                                            await _gameService.LoadInvestigation(msg.UserInvestigationState);
+                                            _startSceneTask.GameService_LogChanged();
+                                            _startSceneTask.GameService_QuestionsChanged();
+                                        }
                                     }
-                                }
 
-                                SplittedMessages.RemoveAll(o => o.id == messageId);
+                                    SplittedMessages.RemoveAll(o => o.id == messageId);
+                                }
+                            }
+                            catch (Exception e)
+                            {
+                                _exceptionTracker.TrackException(e);
+                            }
+                            finally
+                            {
+                                _splittedMessagesLock.Release();
                             }
                         });
                     }
