@@ -197,6 +197,16 @@ namespace Tormenex.Tests
             Assert.InRange(remaining, TimeSpan.FromSeconds(1777), TimeSpan.FromSeconds(1779.5));
             Assert.True(HasLog(await SavedWhenAsync(s => s.SceneStates[2].Clues.FoundClues.Contains(Id("c1e", 8))), 14));
 
+            // Loaded from saved progress instead (as a guest mirrors it), an overdue scene is ended once paused and resumed.
+            var mirrored = await SavedAsync();
+            mirrored.SceneStates[2].BeginDate -= TimeSpan.FromHours(1);
+            var guest = AppHost.Resolve<GameService>();
+            await guest.LoadInvestigation(mirrored);
+            await guest.PauseScene();
+            await guest.ResumeScene();
+            await SavedWhenAsync(s => s.SceneStates[2].EndDate != null);
+            await guest.PauseScene();
+
             // The confrontation lasts 30 s: resumed 31 s after its start, it is ended with its stored code.
             await game.EndScene("POLICE-OUT", false);
             await game.BeginScene(Id("5ce", 4), "FINAL-IN", false);

@@ -98,6 +98,7 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
         public async Task LoadInvestigation(UserInvestigationState userInvestigationState)
         {
             _userInvestigationState = userInvestigationState;
+            _userId = userInvestigationState.UserId;
             var investigation = await _investigationDataStore.LoadInvestigation(userInvestigationState.InvestigationId)
                 .ConfigureAwait(false);
             _investigation = investigation;
@@ -168,12 +169,9 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
 
                 // A loop from an earlier scene must stop before new loops start; otherwise two
                 // timer loops could end scenes or award clues twice.
-                if (_ctsScene != null)
-                {
-                    _ctsScene.Cancel();
-                    _ctsScene.Dispose();
-                    _ctsScene = null;
-                }
+                var ctsScene = Interlocked.Exchange(ref _ctsScene, null);
+                ctsScene?.Cancel();
+                ctsScene?.Dispose();
 
                 _ctsScene = new CancellationTokenSource();
                 // Neither loop is awaited. They run until the token is cancelled, and their
@@ -239,12 +237,9 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
                 await _userInvestigationService.Save(_userInvestigationState)
                     .ConfigureAwait(false);
 
-                if (_ctsScene != null)
-                {
-                    _ctsScene.Cancel();
-                    _ctsScene.Dispose();
-                    _ctsScene = null;
-                }
+                var ctsScene = Interlocked.Exchange(ref _ctsScene, null);
+                ctsScene?.Cancel();
+                ctsScene?.Dispose();
 
                 _ctsScene = new CancellationTokenSource();
                 TimerLoop(_ctsScene.Token);
@@ -262,12 +257,9 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
         /// </summary>
         public Task PauseScene()
         {
-            if (_ctsScene != null)
-            {
-                _ctsScene.Cancel();
-                _ctsScene.Dispose();
-                _ctsScene = null;
-            }
+            var ctsScene = Interlocked.Exchange(ref _ctsScene, null);
+            ctsScene?.Cancel();
+            ctsScene?.Dispose();
 
             return Task.FromResult(false);
         }
@@ -278,12 +270,9 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
             // null state on their first tick.
             if (_userId != null && _currentScene != null && _investigation != null && _sceneState != null && _userInvestigationState != null)
             {
-                if (_ctsScene != null)
-                {
-                    _ctsScene.Cancel();
-                    _ctsScene.Dispose();
-                    _ctsScene = null;
-                }
+                var ctsScene = Interlocked.Exchange(ref _ctsScene, null);
+                ctsScene?.Cancel();
+                ctsScene?.Dispose();
 
                 _ctsScene = new CancellationTokenSource();
                 TimerLoop(_ctsScene.Token);
@@ -340,12 +329,10 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
                 // The loops are cancelled before EndDate is set, so they do not tick against a
                 // finished scene. When EndScene is called from inside TimerLoop, this cancels the
                 // loop that called it.
-                if (_ctsScene != null)
-                {
-                    _ctsScene.Cancel();
-                    _ctsScene.Dispose();
-                    _ctsScene = null;
-                }
+                // Taken atomically, since the timer loop ends a scene on a pool thread while the UI pauses, resumes or begins one.
+                var ctsScene = Interlocked.Exchange(ref _ctsScene, null);
+                ctsScene?.Cancel();
+                ctsScene?.Dispose();
 
                 _sceneState.EndDate = DateTimeOffset.Now;
                 var chapter = _investigation.Chapters.FirstOrDefault(o => o.Scenes.Any(i => i.Id == _currentScene.Id));
