@@ -186,10 +186,15 @@ namespace Tormenex.Tests
                 detail = await AppHost.WaitForViewModelAsync<InvestigationDetailPage, InvestigationDetailPageViewModel>();
                 await AppHost.WaitUntilAsync(() => store.GetInvestigationPackageVersionNumber(SampleId).Result == 2 && detail.IsInstalled == true);
 
+                // Another investigation installed beside it stays.
+                var other = Path.Combine(store.GetInvestigationLocalPackagesDirectory(), Guid.NewGuid().ToString());
+                File.WriteAllText(other, "{}");
+                File.WriteAllText(other + ".version", "1");
                 await AppHost.OnMainAsync(() => detail.UninstallCommand.Execute());
                 Assert.Equal("Désinstallation OK", (await AppHost.AnswerNextDialogAsync("OK")).Message);
                 Assert.False(detail.IsInstalled);
-                Assert.False(Directory.Exists(store.GetInvestigationLocalPackagesDirectory()));
+                Assert.Equal(-1, await store.GetInvestigationPackageVersionNumber(SampleId));
+                Assert.True(File.Exists(other) && File.Exists(other + ".version"));
                 Assert.True(detail.InstallInvestigationCommand.CanExecute());
             }
             finally

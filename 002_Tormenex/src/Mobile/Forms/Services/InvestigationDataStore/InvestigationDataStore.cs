@@ -99,84 +99,93 @@ namespace Tormenex.Mobile.Forms.Services.InvestigationDataStore
             CancellationToken ct = default)
         {
             var investigationPackageInfo = await _frontendPlayerAppServiceClient.GetLatestInvestigationPackage(id);
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             // A fresh GUID name keeps concurrent or repeated downloads from sharing a temporary
             // file.
             var tmpFilePath = Path.Combine(FileSystem.CacheDirectory, Guid.NewGuid().ToString());
             var sourceDownloadFileUrl = $"{Constants.Backend.FilesBaseUrl}/api/file/download?id={HttpUtility.UrlEncode(investigationPackageInfo.FileId.ToString())}";
             var targetDirectory = GetInvestigationLocalPackagesDirectory();
             Directory.CreateDirectory(targetDirectory);
-            // ResponseHeadersRead lets the body stream in chunks so progress can be reported while
-            // downloading.
-            var downloadResponse =
-                await httpClient.GetAsync(
-                    new Uri(sourceDownloadFileUrl),
-                    HttpCompletionOption.ResponseHeadersRead,
-                    ct);
-            using (var stream = await downloadResponse.Content.ReadAsStreamAsync())
-            using (var tmpFs = File.OpenWrite(tmpFilePath))
+            try
             {
-                byte[] buffer = new byte[81920];
-                var bytesRead = 0;
-                while ((bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length, ct)) > 0)
+                // ResponseHeadersRead lets the body stream in chunks so progress can be reported while
+                // downloading.
+                using var downloadResponse =
+                    await httpClient.GetAsync(
+                        new Uri(sourceDownloadFileUrl),
+                        HttpCompletionOption.ResponseHeadersRead,
+                        ct);
+                downloadResponse.EnsureSuccessStatusCode();
+                using (var stream = await downloadResponse.Content.ReadAsStreamAsync())
+                using (var tmpFs = File.OpenWrite(tmpFilePath))
                 {
-                    await tmpFs.WriteAsync(buffer, 0, bytesRead);
-                    // Progress is a fraction from 0 to 1, e.g. 40960 of 163840 bytes gives 0.25.
-                    // Requires a Content-Length header; without it Value throws.
-                    progressHandler?.Invoke((decimal)tmpFs.Position / downloadResponse.Content.Headers.ContentLength.Value);
-                }
-            }
-
-            await Task.Run(
-                async () =>
-                {
-                    using (var zip = System.IO.Compression.ZipFile.OpenRead(tmpFilePath))
+                    byte[] buffer = new byte[81920];
+                    var bytesRead = 0;
+                    while ((bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length, ct)) > 0)
                     {
-                        // Entries are flattened by Name into one directory, so same-named entries
-                        // in different zip folders overwrite each other.
-                        foreach (var entry in zip.Entries.Where(o => o.FullName != "data.json"))
+                        await tmpFs.WriteAsync(buffer, 0, bytesRead);
+                        // Progress is a fraction from 0 to 1, e.g. 40960 of 163840 bytes gives 0.25.
+                        // Requires a Content-Length header; without it Value throws.
+                        progressHandler?.Invoke((decimal)tmpFs.Position / downloadResponse.Content.Headers.ContentLength.Value);
+                    }
+                }
+
+                await Task.Run(
+                    async () =>
+                    {
+                        using (var zip = System.IO.Compression.ZipFile.OpenRead(tmpFilePath))
                         {
-                            var path = Path.Combine(targetDirectory, entry.Name);
-                            entry.ExtractToFile(path, true);
-                        }
-
-                        // data.json is stored under the investigation id, which is what
-                        // LoadInvestigation and GetInvestigationLocalInstallationState look for.
-                        zip.GetEntry("data.json").ExtractToFile(Path.Combine(targetDirectory, id.ToString()), true);
-
-                        // Must run after data.json is extracted, since it reads that file back to
-                        // find the scenes.
-                        var investigation = await LoadInvestigation(id);
-
-                        foreach (var scene in investigation?.Chapters?.SelectMany(o => o.Scenes))
-                        {
-                            if (scene.AnalysisWebContentFileId.HasValue)
+                            // Entries are flattened by Name into one directory, so same-named entries
+                            // in different zip folders overwrite each other.
+                            foreach (var entry in zip.Entries.Where(o => o.FullName != "data.json"))
                             {
-                                // The analysis web content is itself a zip extracted earlier under
-                                // its file id, unpacked here into "<id>_dir".
-                                using (var w = System.IO.Compression.ZipFile.OpenRead(Path.Combine(targetDirectory, scene.AnalysisWebContentFileId.ToString())))
+                                var path = Path.Combine(targetDirectory, entry.Name);
+                                entry.ExtractToFile(path, true);
+                            }
+
+                            // data.json is stored under the investigation id, which is what
+                            // LoadInvestigation and GetInvestigationLocalInstallationState look for.
+                            zip.GetEntry("data.json").ExtractToFile(Path.Combine(targetDirectory, id.ToString()), true);
+
+                            // Must run after data.json is extracted, since it reads that file back to
+                            // find the scenes.
+                            var investigation = await LoadInvestigation(id);
+
+                            foreach (var scene in investigation?.Chapters?.SelectMany(o => o.Scenes))
+                            {
+                                if (scene.AnalysisWebContentFileId.HasValue)
                                 {
-                                    var p = Path.Combine(targetDirectory, string.Format("{0}_dir", scene.AnalysisWebContentFileId));
-
-                                    // The directory is cleared first because ExtractToDirectory
-                                    // fails on files that already exist.
-                                    if (Directory.Exists(p))
+                                    // The analysis web content is itself a zip extracted earlier under
+                                    // its file id, unpacked here into "<id>_dir".
+                                    using (var w = System.IO.Compression.ZipFile.OpenRead(Path.Combine(targetDirectory, scene.AnalysisWebContentFileId.ToString())))
                                     {
-                                        Directory.Delete(p, true);
+                                        var p = Path.Combine(targetDirectory, string.Format("{0}_dir", scene.AnalysisWebContentFileId));
+
+                                        // The directory is cleared first because ExtractToDirectory
+                                        // fails on files that already exist.
+                                        if (Directory.Exists(p))
+                                        {
+                                            Directory.Delete(p, true);
+                                        }
+
+                                        Directory.CreateDirectory(p);
+
+                                        System.IO.Compression.ZipFileExtensions.ExtractToDirectory(w, p);
                                     }
-
-                                    Directory.CreateDirectory(p);
-
-                                    System.IO.Compression.ZipFileExtensions.ExtractToDirectory(w, p);
                                 }
                             }
                         }
-                    }
 
-                    // Written only after all extraction succeeded, so a version file marks a
-                    // complete install.
-                    File.WriteAllText(Path.Combine(targetDirectory, $"{id}.version"), investigationPackageInfo.VersionNumber.ToString());
-                });
+                        // Written only after all extraction succeeded, so a version file marks a
+                        // complete install.
+                        File.WriteAllText(Path.Combine(targetDirectory, $"{id}.version"), investigationPackageInfo.VersionNumber.ToString());
+                    });
+            }
+            finally
+            {
+                // The downloaded zip is only a step: it goes whether the install succeeded or not.
+                File.Delete(tmpFilePath);
+            }
         }
 
         public Task<InvestigationJsonDto> LoadInvestigation(Guid id)
@@ -216,15 +225,16 @@ namespace Tormenex.Mobile.Forms.Services.InvestigationDataStore
         }
 
         /// <summary>
-        /// Deletes the whole packages directory, removing every installed investigation, not just
-        /// the one with this id.
+        /// Deletes this investigation's data and version files; the other installed investigations
+        /// and the content files they may share stay.
         /// </summary>
         public Task UninstallInvestigationPackage(Guid id)
         {
             var targetDirectory = GetInvestigationLocalPackagesDirectory();
             if (Directory.Exists(targetDirectory))
             {
-                Directory.Delete(targetDirectory, true);
+                File.Delete(Path.Combine(targetDirectory, id.ToString()));
+                File.Delete(Path.Combine(targetDirectory, $"{id}.version"));
             }
 
             return Task.CompletedTask;
