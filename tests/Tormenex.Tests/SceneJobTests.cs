@@ -32,7 +32,15 @@ namespace Tormenex.Tests
             var scan = await AppHost.WaitForViewModelAsync<ScanCodePage, ScanCodePageViewModel>();
             Assert.False(scan.ManualInputDisabled);
             await AppHost.OnMainAsync(() => scan.ManualInputCommand.Execute());
-            await AppHost.TypeAsync("HALL-IN");
+            var input = await AppHost.WaitForViewModelAsync<TextInputPage, TextInputPageViewModel>();
+            await AppHost.OnMainAsync(() =>
+            {
+                input.Text = "HALL-IN";
+                input.ValidateCommand.Execute();
+                input.ValidateCommand.Execute();
+                input.CancelCommand.Execute();
+            });
+            Assert.True(input.IsBusy);   // the taps after the first wait for it, then are dropped
             var scene = await AppHost.WaitForViewModelAsync<GameScenePage, GameScenePageViewModel>();
             Assert.Equal("Le hall", scene.SceneDefinition.Name);
             Assert.Equal(2, scene.TabIndex);

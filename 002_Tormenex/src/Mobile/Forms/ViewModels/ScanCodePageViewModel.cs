@@ -123,8 +123,10 @@ namespace Tormenex.Mobile.Forms.ViewModels
             {
                 try
                 {
-                    // Disabled first so further scans that arrive before the page closes are not
-                    // handled as a second result.
+                    // Disabled first so further scans that arrive before the page closes, even
+                    // those already queued here, are not handled as a second result.
+                    if (!IsScanEnabled)
+                        return;
                     IsScanEnabled = false;
                     _code = parameter.Text;
                     await _navigationService.GoBackAsync(new Output { Result = _code }.AsPrism());

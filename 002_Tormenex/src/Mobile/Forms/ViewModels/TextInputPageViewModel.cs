@@ -100,12 +100,14 @@ namespace Tormenex.Mobile.Forms.ViewModels
         private async void Validate()
         {
             // Éviter  le spam
+            var validating = false;
             try
             {
                 // Repeated taps while a validation is in progress are ignored.
                 if (!IsBusy)
                 {
                     IsBusy = true;
+                    validating = true;
 
                     // The short delay makes the busy state last long enough to absorb double taps.
                     await Task.Delay(500);
@@ -123,16 +125,25 @@ namespace Tormenex.Mobile.Forms.ViewModels
             }
             finally
             {
-                IsBusy = false;
+                // Only the tap that set the flag clears it.
+                if (validating)
+                    IsBusy = false;
             }
         }
 
         private async void Cancel()
         {
+            var cancelling = false;
             try
             {
-                await Task.Delay(500);
-                await _navigationService.GoBackAsync(new Output().AsPrism());
+                // Like Validate, ignored while a validation or a cancel is in progress.
+                if (!IsBusy)
+                {
+                    IsBusy = true;
+                    cancelling = true;
+                    await Task.Delay(500);
+                    await _navigationService.GoBackAsync(new Output().AsPrism());
+                }
             }
             catch (Exception ex)
             {
@@ -141,9 +152,8 @@ namespace Tormenex.Mobile.Forms.ViewModels
             }
             finally
             {
-                // The flag is reset even though Cancel never sets it, so a validation that is
-                // still pending is unblocked as well.
-                IsBusy = false;
+                if (cancelling)
+                    IsBusy = false;
             }
         }
     }
