@@ -179,6 +179,11 @@ namespace Tormenex.Tests
             var unknown = await InvokeAsync("investigationDataStore", "getInvestigationLocalInstallationState", Guid.NewGuid().ToString());
             Assert.Equal(JTokenType.Boolean, unknown.Body.Type);
             Assert.False((bool)unknown.Body);
+            // A JSON object converted to the parameter's type; a null argument passed as null.
+            var state = new { id = Guid.NewGuid(), userId = "invoked", investigationId = SampleId };
+            Assert.Equal(HttpStatusCode.OK, (await InvokeAsync("userInvestigationService", "Save", state)).Status);
+            Assert.Equal(state.id, (Guid)(await InvokeAsync("userInvestigationService", "GetUserInvestigationState", "invoked", SampleId)).Body["id"]);
+            Assert.Equal(JTokenType.Null, (await InvokeAsync("userInvestigationService", "GetUserInvestigationState", null, SampleId)).Body.Type);
         }
     }
 }

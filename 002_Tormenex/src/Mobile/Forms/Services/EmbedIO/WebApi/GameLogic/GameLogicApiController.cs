@@ -4,6 +4,7 @@ using Tormenex.Mobile.Forms.Services.FrontendPlayerAppService;
 using Tormenex.Mobile.Forms.Services.FrontendPlayerAppService.Dto;
 using Tormenex.Mobile.Forms.Services.GameLogic;
 using Tormenex.Mobile.Forms.Services.InvestigationDataStore;
+using Newtonsoft.Json.Linq;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -145,7 +146,12 @@ namespace Tormenex.Mobile.Forms.Services.EmbedIO.WebApi.GameLogic
             var parameters = (input.Parameters ?? new List<object>()).Select((o, i) =>
                 {
                     var parameterType = methodParameters.ElementAtOrDefault(i)?.ParameterType;
-                    return parameterType.IsAssignableFrom(o.GetType()) ? o : parameterType.GetMethod("Parse", new[] { typeof(string) }).Invoke(null, new [] { o });
+                    if (o == null || parameterType.IsAssignableFrom(o.GetType()))
+                        return o;
+                    // A text is parsed by the type's Parse; a JSON number (a long) or object, or a
+                    // type with no Parse, is converted to the parameter's type.
+                    var parse = o is string ? parameterType.GetMethod("Parse", new[] { typeof(string) }) : null;
+                    return parse != null ? parse.Invoke(null, new [] { o }) : JToken.FromObject(o).ToObject(parameterType);
                 })
                 .ToArray();
             var methodResult = method.Invoke(service, parameters);
