@@ -525,8 +525,9 @@ namespace Tormenex.Mobile.Forms.ViewModels
         {
             try
             {
-                // Replaces any previous source without disposing it; OnNavigatedFrom and OnSleep
-                // cancel only the current one.
+                // Replaces any previous source, disposing it; OnNavigatedFrom and OnSleep cancel
+                // only the current one.
+                _installCts?.Dispose();
                 _installCts = new CancellationTokenSource();
                 IsInstalling = true;
                 InstallProgress = 0m;
@@ -746,12 +747,12 @@ namespace Tormenex.Mobile.Forms.ViewModels
                     return;
                 }
 
-                // Unlike the case above this does not return, so a manual save shows the error and
-                // then the success dialog as well.
+                // Like the case above, the success dialog below is not shown.
                 if (result.NotValidated)
                 {
                     if (!autoSave)
                         await _pageDialogService.DisplayAlertAsync("Erreur", "Votre compte joueur n'a pas été validé", "OK");
+                    return;
                 }
 
                 if (!autoSave)

@@ -256,9 +256,16 @@ namespace Tormenex.Mobile.Forms.ViewModels
                                 await _navigationService.NavigateAsync(nameof(Views.InvestigationDetailPage), new InvestigationDetailPageViewModel.Input { Investigation = new InvestigationDto { Id = _teamPlayerAuthentication.AuthInfo.InvestigationId, Name = _teamPlayerAuthentication.AuthInfo.InvestigationName } }.AsPrism());
                             }
                             else
+                            {
                                 await _pageDialogService.DisplayAlertAsync("Erreur", "Votre billet n'a pas été reconnu, vérifiez votre N° de billet et son code secret et réessayez", "OK");
+                                PlayVideo();
+                            }
                         }
+                        else
+                            PlayVideo();
                     }
+                    else
+                        PlayVideo();
                 }
             }
             catch (Exception ex)

@@ -110,10 +110,11 @@ namespace Tormenex.Mobile.Forms.ViewModels
                 try
                 {
                     PeopleMatchings = await _gameService.GetPeople();
-                    // Same emptiness rule as OnAppearing; the new PeopleMatchings may hold new
-                    // item instances, so a pending _matchingOperationPerson may no longer be found
-                    // in either list.
+                    // Same emptiness rule as OnAppearing; the new PeopleMatchings holds new item
+                    // instances, so a pending first choice, found in neither list, is dropped.
                     NoPeople = (PeopleMatchings.AnonymousPeople.Count == 0 && PeopleMatchings.IdentifiedPeople.Count == 0);
+                    _matchingOperationPerson = null;
+                    HelpMessage = null;
                 }
                 catch (Exception ex)
                 {
