@@ -67,7 +67,9 @@ namespace Tormenex.Mobile.Forms.Services.InvestigationDataStore
             var investigations = availableInvestigations;
             if (investigations != null)
             {
-                await Task.Run(() => { File.WriteAllText(s_filePath, JsonConvert.SerializeObject(investigations)); });
+                // Written beside the catalogue and moved over it, so a reader never gets a half-written file.
+                var tmpFilePath = $"{s_filePath}.{Guid.NewGuid():N}";
+                await Task.Run(() => { File.WriteAllText(tmpFilePath, JsonConvert.SerializeObject(investigations)); File.Move(tmpFilePath, s_filePath, true); });
             }
         }
 
