@@ -47,7 +47,6 @@ namespace Tormenex.Mobile.Droid.Services
         {
             var tcs = _tcs = new TaskCompletionSource<List<string>>();
 
-            var nfcAdapter = NfcAdapter.GetDefaultAdapter(Xamarin.Essentials.Platform.AppContext);
             using (ct.Register(() => { tcs.TrySetCanceled(); })) //Register cancels this listen's tcs
             {
                 return await tcs.Task;
@@ -71,7 +70,6 @@ namespace Tormenex.Mobile.Droid.Services
                                 byte[] payload = record.GetPayload();
                                 Encoding textEncoding = ((payload[0] & 128) == 0) ? Encoding.GetEncoding("UTF-8") : Encoding.GetEncoding("UTF-16");
                                 int langCodeLen = payload[0] & 63;
-                                Encoding.ASCII.GetString(payload, 1, langCodeLen);
                                 var s = textEncoding.GetString(payload, langCodeLen + 1, payload.Length - langCodeLen - 1);
                                 nfcListMsg.Add(s);
                             }
