@@ -51,7 +51,7 @@ namespace Tormenex.Mobile.Forms.Services.EmbedIO
 
                 using (var server = new WebServer(
                     o => o
-                        .WithUrlPrefix($@"http://*:{59002}/")
+                        .WithUrlPrefix($"http://*:{Constants.LocalHttpServerPort}/")
                         .WithMode(HttpListenerMode.EmbedIO))
                         
                     .WithCors("*", "*", "*")

@@ -24,7 +24,7 @@ namespace Tormenex.Mobile.Forms.Services.FrontendPlayerAppService
             // Every request sends tenant id 1. The header is added to the shared HttpClient, so
             // building a second client on the same HttpServiceClient adds the header again.
             _httpServiceClient.HttpClient.DefaultRequestHeaders.Add("Abp.TenantId",
-                $"{1}");
+                $"{Constants.Backend.TenantId}");
 
             // Sets the timeout on the shared HttpClient. HttpClient throws if Timeout is changed
             // after its first request is sent.
@@ -39,7 +39,7 @@ namespace Tormenex.Mobile.Forms.Services.FrontendPlayerAppService
             {
                 username,
                 password,
-                tenancyName = "Default"
+                tenancyName = Constants.Backend.TenancyName
             };
             // Only Result is returned. Success and Error from the envelope are dropped, so a
             // failed call gives null or defaults.
@@ -78,7 +78,7 @@ namespace Tormenex.Mobile.Forms.Services.FrontendPlayerAppService
                 $"/services/app/frontendPlayer" +
                 $"/getLatestInvestigationPackage" +
                 $"?investigationId={HttpUtility.UrlEncode($"{investigationId}")}" +
-                $"&packageFormatVersion={HttpUtility.UrlEncode($"{4}")}" +
+                $"&packageFormatVersion={HttpUtility.UrlEncode($"{Constants.Backend.PackageFormatVersion}")}" +
                 $"&adminApiKey={HttpUtility.UrlEncode(await BlobCache.Secure.GetOrCreateObject("AdminApiKey", () => "") ?? "")}";
 
             var responseWrapperResult = await _httpServiceClient.Get<AbpResponseWrapper<InvestigationDefinitionPackageDto>>(new Uri(url));

@@ -63,8 +63,7 @@ namespace Tormenex.Mobile.Forms.Services.InvestigationDataStore
         /// </summary>
         public async Task LoadAvailableInvestigations()
         {
-            var availableInvestigations = await _frontendPlayerAppServiceClient.GetAvailableInvestigations();
-            var investigations = availableInvestigations;
+            var investigations = await _frontendPlayerAppServiceClient.GetAvailableInvestigations();
             if (investigations != null)
             {
                 // Written beside the catalogue and moved over it, so a reader never gets a half-written file.
@@ -83,12 +82,12 @@ namespace Tormenex.Mobile.Forms.Services.InvestigationDataStore
         }
 
         /// <summary>
-        /// The "4" segment is part of every package path; changing it makes all installed packages,
-        /// version files and extracted content invisible to this store.
+        /// The package format version segment is part of every package path; changing it makes all
+        /// installed packages, version files and extracted content invisible to this store.
         /// </summary>
         public string GetInvestigationLocalPackagesDirectory()
         {
-            return Path.Combine(FileSystem.AppDataDirectory, "investigationPackages", 4.ToString());
+            return Path.Combine(FileSystem.AppDataDirectory, "investigationPackages", Constants.Backend.PackageFormatVersion.ToString());
         }
 
         /// <summary>
@@ -159,20 +158,20 @@ namespace Tormenex.Mobile.Forms.Services.InvestigationDataStore
                                 {
                                     // The analysis web content is itself a zip extracted earlier under
                                     // its file id, unpacked here into "<id>_dir".
-                                    using (var w = System.IO.Compression.ZipFile.OpenRead(Path.Combine(targetDirectory, scene.AnalysisWebContentFileId.ToString())))
+                                    using (var analysisZip = System.IO.Compression.ZipFile.OpenRead(Path.Combine(targetDirectory, scene.AnalysisWebContentFileId.ToString())))
                                     {
-                                        var p = Path.Combine(targetDirectory, string.Format("{0}_dir", scene.AnalysisWebContentFileId));
+                                        var analysisDirectory = Path.Combine(targetDirectory, string.Format("{0}_dir", scene.AnalysisWebContentFileId));
 
                                         // The directory is cleared first because ExtractToDirectory
                                         // fails on files that already exist.
-                                        if (Directory.Exists(p))
+                                        if (Directory.Exists(analysisDirectory))
                                         {
-                                            Directory.Delete(p, true);
+                                            Directory.Delete(analysisDirectory, true);
                                         }
 
-                                        Directory.CreateDirectory(p);
+                                        Directory.CreateDirectory(analysisDirectory);
 
-                                        System.IO.Compression.ZipFileExtensions.ExtractToDirectory(w, p);
+                                        System.IO.Compression.ZipFileExtensions.ExtractToDirectory(analysisZip, analysisDirectory);
                                     }
                                 }
                             }
@@ -208,7 +207,7 @@ namespace Tormenex.Mobile.Forms.Services.InvestigationDataStore
                     try
                     {
                         var versionFilePath =
-                            Path.Combine(GetInvestigationLocalPackagesDirectory(), $"{id.ToString()}.version");
+                            Path.Combine(GetInvestigationLocalPackagesDirectory(), $"{id}.version");
                         if (File.Exists(versionFilePath))
                         {
                             if (int.TryParse(File.ReadAllText(versionFilePath), out var versionNumber))

@@ -36,7 +36,7 @@ public class MultiplayerClient
 
     public async Task Listen(Action<BroadcastMessage, string, string> onMessageReceived, CancellationToken ct)
     {
-        using var udpClient = new UdpClient(59099);
+        using var udpClient = new UdpClient(Constants.Multiplayer.BroadcastPort);
 
         var scanning = !ct.IsCancellationRequested;
 

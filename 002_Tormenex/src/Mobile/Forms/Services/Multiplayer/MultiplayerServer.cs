@@ -74,7 +74,7 @@ public class MultiplayerServer : INotifyPropertyChanged
                     udpClient.EnableBroadcast = true;
                     udpClient.DontFragment = false;
 
-                    var networkInterfaces = NetworkInterface.GetAllNetworkInterfaces().SelectMany(o => o.GetIPProperties().UnicastAddresses)
+                    var addresses = NetworkInterface.GetAllNetworkInterfaces().SelectMany(o => o.GetIPProperties().UnicastAddresses)
                         .Where(o => o.Address.AddressFamily == AddressFamily.InterNetwork)
                         .Where(o => !IPAddress.IsLoopback(o.Address)).ToList();
 
@@ -86,7 +86,7 @@ public class MultiplayerServer : INotifyPropertyChanged
                         UserInvestigationState = state
                     });
 
-                    await SendAsync(udpClient, json, networkInterfaces);
+                    await SendAsync(udpClient, json, addresses);
                 }
                 catch (Exception e)
                 {
@@ -121,7 +121,7 @@ public class MultiplayerServer : INotifyPropertyChanged
                 try
                 {
                     await udpClient.SendAsync(buffer.ToArray(), buffer.Count,
-                        new IPEndPoint(GetBroadcastAddress(address.Address, address.IPv4Mask), 59099));
+                        new IPEndPoint(GetBroadcastAddress(address.Address, address.IPv4Mask), Constants.Multiplayer.BroadcastPort));
                 }
                 catch (Exception e)
                 {

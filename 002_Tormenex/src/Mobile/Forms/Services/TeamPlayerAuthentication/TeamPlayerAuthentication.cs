@@ -29,10 +29,10 @@ public class TeamPlayerAuthentication : INotifyPropertyChanged
     {
         try
         {
-            var authInfo = JsonConvert.DeserializeObject<TeamPlayerAuthInfo>(data);
-            if (authInfo != null)
+            var parsedAuthInfo = JsonConvert.DeserializeObject<TeamPlayerAuthInfo>(data);
+            if (parsedAuthInfo != null)
             {
-                AuthInfo = authInfo;
+                AuthInfo = parsedAuthInfo;
                 return Task.FromResult(true);
             }
         }

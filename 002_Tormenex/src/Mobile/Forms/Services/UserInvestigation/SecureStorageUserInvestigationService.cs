@@ -60,8 +60,8 @@ namespace Tormenex.Mobile.Forms.Services.UserInvestigation
         {
             try
             {
-                // Insert overwrites any record under the same key; a null state throws before the
-                // try body can catch it as a tracked error.
+                // Insert overwrites any record under the same key; a null state throws here and is
+                // tracked like any other error.
                 await BlobCache.Secure.InsertObject($"{SecureStorageKey}:{state.UserId}:{state.InvestigationId}", state);
             }
             catch (Exception e)

@@ -14,7 +14,7 @@ namespace Tormenex.Manager.Game.InvestigationDefinitionPackages.Dto.JsonDefiniti
         public string LogEntriesName { get; set; }
         public string Color { get; set; }
         /// <summary>
-        /// Recorded as given in the definition; nothing here uses it.
+        /// A person known only anonymously: listed on the anonymous side of the people matching.
         /// </summary>
         public bool IsAnonymous { get; set; }
         public Guid? PhotoFileId { get; set; }
