@@ -55,7 +55,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
             }
             set
             {
-                if (!object.Equals((object)BodyPartAspects, (object)value))
+                if (!object.Equals(BodyPartAspects, value))
                 {
                     _bodyPartAspects = value;
                     OnPropertyChanged(new PropertyChangedEventArgs(nameof(BodyPartAspects)));
@@ -71,7 +71,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
             }
             set
             {
-                if (!object.Equals((object)_selectedBodyPartAspect, (object)value))
+                if (!object.Equals(_selectedBodyPartAspect, value))
                 {
                     _selectedBodyPartAspect = value;
                     OnSelectedBodyPartAspectChanged();
@@ -88,7 +88,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
             }
             set
             {
-                if (!object.Equals((object)_cancelCommand, (object)value))
+                if (!object.Equals(_cancelCommand, value))
                 {
                     _cancelCommand = value;
                     OnPropertyChanged(new PropertyChangedEventArgs(nameof(CancelCommand)));
@@ -133,16 +133,16 @@ namespace Tormenex.Mobile.Forms.ViewModels
             {
                 // If the parameters carry no Input, no task is created, and a later
                 // OnNavigatedFrom would find _tcs null. That exception is only tracked.
-                if (parameters.As(out Input p))
+                if (parameters.As(out Input input))
                 {
                     // Aspects are shown sorted by Title. A null list throws here and is reported
                     // in an alert.
-                    BodyPartAspects = (from o in p.BodyPartAspects
+                    BodyPartAspects = (from o in input.BodyPartAspects
                                        orderby o.Title
                                        select o).ToList();
 
                     _tcs = new TaskCompletionSource<BodyPartAspectItem>();
-                    p.Task = _tcs.Task;
+                    input.Task = _tcs.Task;
                 }
             }
             catch (Exception e)
@@ -160,13 +160,13 @@ namespace Tormenex.Mobile.Forms.ViewModels
                 // null check ends that second call immediately.
                 if (SelectedBodyPartAspect != null)
                 {
-                    BodyPartAspectItem _result = SelectedBodyPartAspect;
+                    var selectedItem = SelectedBodyPartAspect;
                     // The selection is reset so that the same item can be tapped again. The local
                     // copy keeps the chosen item, and the field is assigned after the reset.
                     SelectedBodyPartAspect = null;
-                    this._result = _result;
+                    _result = selectedItem;
                     // This is not awaited. The task completes later, in OnNavigatedFrom.
-                    _navigationService.GoBackAsync(new Output { Result = _result }.AsPrism());
+                    _navigationService.GoBackAsync(new Output { Result = selectedItem }.AsPrism());
                 }
             }
             catch (Exception e)

@@ -161,14 +161,14 @@ namespace Tormenex.Mobile.Forms.ViewModels
         {
             try
             {
-                if(parameters.As<Input>(out var input))
+                if(parameters.Is<Input>())
                 {
                     InvestigationAssetsDirectoryPath = _investigationDataStore.GetInvestigationLocalPackagesDirectory();
                 }
             }
             catch (Exception exception)
             {
-                _exceptionTracker.TrackException(exception, 0, "");
+                _exceptionTracker.TrackException(exception);
             }
         }
 
@@ -203,7 +203,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
                     }
                     catch (Exception exception)
                     {
-                        _exceptionTracker.TrackException(exception, 0, "");
+                        _exceptionTracker.TrackException(exception);
                     }
 
                     // Checks at most once per second; a cancel is noticed only at the next check,
@@ -213,7 +213,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
             }
             catch (Exception exception)
             {
-                _exceptionTracker.TrackException(exception, 0, "");
+                _exceptionTracker.TrackException(exception);
             }
         }
 
@@ -260,7 +260,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
             }
             catch (Exception exception)
             {
-                _exceptionTracker.TrackException(exception, 0, "");
+                _exceptionTracker.TrackException(exception);
             }
         }
 

@@ -386,11 +386,10 @@ namespace Tormenex.Mobile.Forms.ViewModels
         }
 
         /// <summary>
-        /// The parsed input is discarded; state is taken in OnNavigatedTo instead.
+        /// Nothing is taken here; state is taken in OnNavigatedTo instead.
         /// </summary>
         public void Initialize(INavigationParameters parameters)
         {
-            parameters.As(out Input input);
         }
 
 
@@ -457,10 +456,10 @@ namespace Tormenex.Mobile.Forms.ViewModels
                     try
                     {
                         IsCheckingForNewerPackageVersion = true;
-                        var getLatestPackage = await _frontendPlayerAppServiceClient.GetLatestInvestigationPackage(Investigation.Id);
-                        if (getLatestPackage != null)
+                        var latestPackage = await _frontendPlayerAppServiceClient.GetLatestInvestigationPackage(Investigation.Id);
+                        if (latestPackage != null)
                         {
-                            var latestPackageVersionNumber = getLatestPackage.VersionNumber;
+                            var latestPackageVersionNumber = latestPackage.VersionNumber;
                             var currentPackageVersionNumber = await _investigationDataStore.GetInvestigationPackageVersionNumber(Investigation.Id);
                             // Only a strictly higher number triggers the update prompt; equal or
                             // lower versions are ignored.
@@ -482,9 +481,9 @@ namespace Tormenex.Mobile.Forms.ViewModels
                             }
                         }
                     }
-                    catch (Exception ex3)
+                    catch (Exception ex)
                     {
-                        _exceptionTracker.TrackException(ex3);
+                        _exceptionTracker.TrackException(ex);
                     }
                     finally
                     {
@@ -621,7 +620,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
                         Title = "Scan du code d'entrée"
                     };
 
-                    // The scan page completes scanParams.Task with the scanned text, so this waits
+                    // The scan page completes scanCodeParams.Task with the scanned text, so this waits
                     // for the user to return from that page.
                     await _navigationService.NavigateAsync("ScanCodePage", scanCodeParams.AsPrism());
                     var code = await scanCodeParams.Task;

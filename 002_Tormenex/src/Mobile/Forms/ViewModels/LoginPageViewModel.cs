@@ -124,11 +124,11 @@ namespace Tormenex.Mobile.Forms.ViewModels
                 // Both exits (a successful sign-in and the back command) send an Output, so the
                 // caller's task completes either way: with the user info, or with a null Result
                 // when the user backed out.
-                if (parameters.As<Output>(out var p))
+                if (parameters.As<Output>(out var output))
                 {
                     // TrySetResult rather than SetResult, so a second navigation away from this
                     // page cannot throw on an already completed task.
-                    _tcs.TrySetResult(p.Result);
+                    _tcs.TrySetResult(output.Result);
                 }
             }
             catch (Exception e)
@@ -148,10 +148,10 @@ namespace Tormenex.Mobile.Forms.ViewModels
         /// </summary>
         public void Initialize(INavigationParameters parameters)
         {
-            if (parameters.As<Input>(out var p))
+            if (parameters.As<Input>(out var input))
             {
                 _tcs = new TaskCompletionSource<UserAuthenticationInfo>();
-                p.Task = _tcs.Task;
+                input.Task = _tcs.Task;
             }
         }
 

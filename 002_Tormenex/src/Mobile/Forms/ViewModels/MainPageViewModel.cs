@@ -192,12 +192,12 @@ namespace Tormenex.Mobile.Forms.ViewModels
                     // The navigation call returns once the scan page is shown; awaiting the
                     // Input's Task is what waits for the scanned value, so a null or blank result
                     // means the player left without scanning.
-                    var result = await scanCodeParams.Task;
+                    var scannedCode = await scanCodeParams.Task;
 
-                    if (!string.IsNullOrWhiteSpace(result))
+                    if (!string.IsNullOrWhiteSpace(scannedCode))
                     {
 
-                        if (await _teamPlayerAuthentication.Authenticate(result))
+                        if (await _teamPlayerAuthentication.Authenticate(scannedCode))
                             await _navigationService.NavigateAsync(nameof(Views.InvestigationDetailPage), new InvestigationDetailPageViewModel.Input { Investigation = new InvestigationDto { Id = _teamPlayerAuthentication.AuthInfo.InvestigationId, Name = _teamPlayerAuthentication.AuthInfo.InvestigationName } }.AsPrism());
                         else
                         {
@@ -229,7 +229,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
                             // model busy.
                             IsBusy = true;
 
-                            var res = await _frontendPlayerAppServiceClient.GetTicketDetails(new GetTicketDetailsInput
+                            var ticketDetails = await _frontendPlayerAppServiceClient.GetTicketDetails(new GetTicketDetailsInput
                             {
                                 TicketIdentifier = ticketIdentifier,
                                 TicketPassword = ticketPassword
@@ -238,19 +238,19 @@ namespace Tormenex.Mobile.Forms.ViewModels
                             // The Value reads below assume the server fills TeamPlayerId and
                             // InvestigationId whenever Invalid is false; a missing id throws and
                             // is reported by the catch block.
-                            if (!res.Invalid)
+                            if (!ticketDetails.Invalid)
                             {
                                 // Storing AuthInfo here makes the manual path leave the same state
                                 // as a successful scan, which the investigation page is opened
                                 // with.
                                 _teamPlayerAuthentication.AuthInfo = new TeamPlayerAuthInfo
                                 {
-                                    PlayerName = res.PlayerName,
-                                    PlayerSurname = res.PlayerSurname,
-                                    TeamName = res.TeamName,
-                                    TeamPlayerId = res.TeamPlayerId.Value,
-                                    InvestigationId = res.InvestigationId.Value,
-                                    InvestigationName = res.InvestigationName
+                                    PlayerName = ticketDetails.PlayerName,
+                                    PlayerSurname = ticketDetails.PlayerSurname,
+                                    TeamName = ticketDetails.TeamName,
+                                    TeamPlayerId = ticketDetails.TeamPlayerId.Value,
+                                    InvestigationId = ticketDetails.InvestigationId.Value,
+                                    InvestigationName = ticketDetails.InvestigationName
                                 };
 
                                 await _navigationService.NavigateAsync(nameof(Views.InvestigationDetailPage), new InvestigationDetailPageViewModel.Input { Investigation = new InvestigationDto { Id = _teamPlayerAuthentication.AuthInfo.InvestigationId, Name = _teamPlayerAuthentication.AuthInfo.InvestigationName } }.AsPrism());
@@ -300,13 +300,13 @@ namespace Tormenex.Mobile.Forms.ViewModels
         {
             // Creates an empty entry on first use so the prompt always has an initial value to
             // show.
-            var response = await BlobCache.Secure.GetOrCreateObject("AdminApiKey", () => "");
+            var storedApiKey = await BlobCache.Secure.GetOrCreateObject("AdminApiKey", () => "");
 
-            var position = await Application.Current.MainPage.DisplayPromptAsync("GUID", "Saisie du GUID", "OK", "Cancel", null, -1, null, response);
+            var enteredApiKey = await Application.Current.MainPage.DisplayPromptAsync("GUID", "Saisie du GUID", "OK", "Cancel", null, -1, null, storedApiKey);
             // A null result means the prompt was cancelled; the stored key is then left unchanged,
             // while an empty entry still overwrites it.
-            if (position != null)
-                await BlobCache.Secure.InsertObject("AdminApiKey", position);
+            if (enteredApiKey != null)
+                await BlobCache.Secure.InsertObject("AdminApiKey", enteredApiKey);
         }
 
         private async void ProfileButtonClick()

@@ -96,9 +96,9 @@ namespace Tormenex.Mobile.Forms.ViewModels
 
                     // The token lets OnNavigatedFrom stop this wait when the page is left. A
                     // cancelled wait ends up in the catch.
-                    var crWhenInUse = await Geolocation.GetLocationAsync(new GeolocationRequest(), _ctsGetUserLocation.Token);
+                    var userLocation = await Geolocation.GetLocationAsync(new GeolocationRequest(), _ctsGetUserLocation.Token);
 
-                    var userPosition = new Position(crWhenInUse.Latitude, crWhenInUse.Longitude);
+                    var userPosition = new Position(userLocation.Latitude, userLocation.Longitude);
 
                     var distanceBetweenPosition = Distance.BetweenPositions(scenePosition, userPosition);
 

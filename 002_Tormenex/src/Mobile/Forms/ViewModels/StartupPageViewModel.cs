@@ -6,7 +6,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
 {
     public class StartupPageViewModel : INavigatedAware
     {
-        #region Properties
+        #region --- Injected Services ---
 
         private readonly INavigationService _navigationService;
         #endregion

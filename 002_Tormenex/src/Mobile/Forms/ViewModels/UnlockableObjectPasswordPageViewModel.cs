@@ -150,7 +150,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
             }
             catch (Exception exception)
             {
-                _exceptionTracker.TrackException(exception, 0, "");
+                _exceptionTracker.TrackException(exception);
             }
         }
 
@@ -180,7 +180,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
             }
             catch (Exception exception)
             {
-                _exceptionTracker.TrackException(exception, 0, "");
+                _exceptionTracker.TrackException(exception);
                 _dialogService.DisplayAlertAsync("Erreur", "Une erreur est survenue : " + exception.Message, "OK");
             }
         }
@@ -202,14 +202,13 @@ namespace Tormenex.Mobile.Forms.ViewModels
                 // Copied before navigating because OnNavigatedFrom reads _result to resolve the
                 // task.
                 _result = Code;
-                var output = new Output {Result = Code};
                 // Not awaited, so IsBusy is cleared in finally before the navigation finishes and
                 // navigation failures do not reach this catch.
-                _navigationService.GoBackAsync(output.AsPrism());
+                _navigationService.GoBackAsync(new Output {Result = Code}.AsPrism());
             }
             catch (Exception exception)
             {
-                _exceptionTracker.TrackException(exception, 0, "");
+                _exceptionTracker.TrackException(exception);
                 _dialogService.DisplayAlertAsync("Erreur", "Une erreur est survenue : " + exception.Message, "OK");
             }
             finally
@@ -230,12 +229,11 @@ namespace Tormenex.Mobile.Forms.ViewModels
 
                 // Empty Output still resolves the task in OnNavigatedFrom, with _result left as it
                 // was.
-                var output = new Output();
-                _navigationService.GoBackAsync(output.AsPrism());
+                _navigationService.GoBackAsync(new Output().AsPrism());
             }
             catch (Exception exception)
             {
-                _exceptionTracker.TrackException(exception, 0, "");
+                _exceptionTracker.TrackException(exception);
                 _dialogService.DisplayAlertAsync("Erreur", "Une erreur est survenue : " + exception.Message, "OK");
             }
             finally

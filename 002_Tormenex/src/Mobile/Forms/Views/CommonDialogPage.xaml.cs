@@ -38,7 +38,7 @@ namespace Tormenex.Mobile.Forms.Views
             {
                 // Direct cast: any binding context that is not a CommonDialogPageViewModel throws
                 // InvalidCastException here.
-                var vm = (CommonDialogPageViewModel)BindingContext;
+                _ = (CommonDialogPageViewModel)BindingContext;
 
             }
         }

@@ -25,8 +25,7 @@ namespace Tormenex.Mobile.Forms.Views
         protected override bool OnBackButtonPressed()
         {
             // Throws unless BindingContext is an InvestigationDetailPageViewModel.
-            var result = ((InvestigationDetailPageViewModel)this.BindingContext);
-            result.NavigateBackCommand.Execute();
+            ((InvestigationDetailPageViewModel)BindingContext).NavigateBackCommand.Execute();
             // True cancels default back handling; the view model's command navigates instead.
             return true;
         }

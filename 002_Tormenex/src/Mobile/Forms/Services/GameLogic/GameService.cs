@@ -1149,7 +1149,7 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
                     {
                         // Errors are logged and the loop goes on, so one failing tick does not
                         // stop the scene timer.
-                        _exceptionTracker.TrackException(ex, 0, "");
+                        _exceptionTracker.TrackException(ex);
                     }
 
                     Thread.Sleep(1000);
