@@ -72,9 +72,8 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
             _userId = userId;
             _playerName = playerName;
             _teamName = teamName;
-            var investigation = await _investigationDataStore.LoadInvestigation(investigationId)
+            _investigation = await _investigationDataStore.LoadInvestigation(investigationId)
                 .ConfigureAwait(false);
-            _investigation = investigation;
             _userInvestigationState = await _userInvestigationService.GetUserInvestigationState(_userId, _investigation.Id)
                 .ConfigureAwait(false);
             if (_userInvestigationState == null)
@@ -89,7 +88,7 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
                     UserId = _userId,
                     SceneStates = _investigation.Chapters.OrderBy(o => o.Order)
                         .SelectMany(o => o.Scenes.OrderBy(i => i.Order))
-                        .Select((o, index) => new UserInvestigationSceneState { SceneId = o.Id })
+                        .Select(o => new UserInvestigationSceneState { SceneId = o.Id })
                         .ToList()
                 };
             }
@@ -99,9 +98,8 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
         {
             _userInvestigationState = userInvestigationState;
             _userId = userInvestigationState.UserId;
-            var investigation = await _investigationDataStore.LoadInvestigation(userInvestigationState.InvestigationId)
+            _investigation = await _investigationDataStore.LoadInvestigation(userInvestigationState.InvestigationId)
                 .ConfigureAwait(false);
-            _investigation = investigation;
             // Resumes the most recently begun scene that has not ended. When none is open,
             // _sceneState is null and the next line throws.
             _sceneState = _userInvestigationState.SceneStates.Where(o => o.BeginDate.HasValue && !o.EndDate.HasValue)
@@ -507,18 +505,18 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
             // matched person is not shown twice.
             foreach (var matchingState in _userInvestigationState.People.Matchings.OrderByDescending(o => o.MatchingDateTime))
             {
-                var personDefinition = _investigation.People.FirstOrDefault(o => o.Id == matchingState.AnonymousId);
-                var personMatchingDefinition = _investigation.People.FirstOrDefault(o => o.Id == matchingState.IdentifiedId);
+                var anonymousPersonDefinition = _investigation.People.FirstOrDefault(o => o.Id == matchingState.AnonymousId);
+                var identifiedPersonDefinition = _investigation.People.FirstOrDefault(o => o.Id == matchingState.IdentifiedId);
                 result.AnonymousPeople.Add(new PersonListItem
                 {
-                    Id = personDefinition.Id,
-                    Name = personDefinition.Name,
+                    Id = anonymousPersonDefinition.Id,
+                    Name = anonymousPersonDefinition.Name,
                     IsMatched = true
                 });
                 result.IdentifiedPeople.Add(new PersonListItem
                 {
-                    Id = personMatchingDefinition.Id,
-                    Name = personMatchingDefinition.Name,
+                    Id = identifiedPersonDefinition.Id,
+                    Name = identifiedPersonDefinition.Name,
                     IsMatched = true
                 });
             }
@@ -557,7 +555,7 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
             var result = new List<SceneQuestion>();
             // The number counts every question in the chapter, including hidden ones. Visible
             // questions keep stable numbers, such as 1, 3 and 4, when question 2 is locked.
-            int questionIndex = 1;
+            int questionNumber = 1;
 
             foreach (var questionDefinition in _investigation.Chapters
                 .Where(o => o.Scenes.Any(i => i.Id == _currentScene.Id))
@@ -577,7 +575,7 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
                         var question = new SceneQuestion
                         {
                             Id = questionDefinition.Id,
-                            Number = questionIndex,
+                            Number = questionNumber,
                             Title = SubstitutePeopleIdentifiers(questionDefinition.Text),
                             Answers = questionDefinition.Answers.Select(answerDefinition =>
                             {
@@ -596,7 +594,7 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
                         result.Add(question);
                     }
                 }
-                ++questionIndex;
+                ++questionNumber;
             }
 
             return Task.FromResult(result);
@@ -1239,10 +1237,10 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
             {
                 if (!_sceneState.Inventory.Objects.Any(o => o.Id == id))
                 {
-                    var objectedDefinition = _investigation.Objects.FirstOrDefault(o => o.Id == id);
+                    var objectDefinition = _investigation.Objects.FirstOrDefault(o => o.Id == id);
                     _sceneState.Inventory.Objects.Add(new InventoryObjectState
                     {
-                        Id = objectedDefinition.Id,
+                        Id = objectDefinition.Id,
                         FoundDateTime = DateTimeOffset.Now
                     });
                     updated = true;
@@ -1285,8 +1283,8 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
             {
                 // Matches are taken from the original text, so a team or player placeholder found
                 // here no longer exists in result and its Replace has no effect.
-                var matchPersons = Regex.Matches(text, @"{{([^{}]{1,})}}");
-                foreach (Match match in matchPersons)
+                var placeholderMatches = Regex.Matches(text, @"{{([^{}]{1,})}}");
+                foreach (Match match in placeholderMatches)
                 {
                     var anonymousPerson = _investigation.People.FirstOrDefault(o => o.LogEntriesName == match.Groups[1].Value);
                     InvestigationPersonJsonDto person = null;

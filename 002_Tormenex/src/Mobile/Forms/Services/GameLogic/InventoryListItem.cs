@@ -14,7 +14,7 @@ namespace Tormenex.Mobile.Forms.Services.GameLogic
         public TimeSpan FoundTime { get; set; }
 
         /// <summary>
-        /// Flags items the player has not seen yet.
+        /// Flags objects the player has not opened yet.
         /// </summary>
         public bool IsNew { get; set; }
 
