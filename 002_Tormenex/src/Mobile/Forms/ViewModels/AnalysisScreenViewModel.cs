@@ -55,9 +55,6 @@ namespace Tormenex.Mobile.Forms.ViewModels
         private readonly INavigationService _navigationService;
         private readonly IPageDialogService _dialogService;
         private readonly IExceptionTracker _exceptionTracker;
-        /// <summary>
-        /// Public so the page can resolve local file ids when it builds its content.
-        /// </summary>
         public readonly LocalFileIdToPath LocalFileIdToPath;
         private readonly INfcService _nfcService;
         private readonly IResourceService _resourceService;
@@ -87,9 +84,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
             }
             set
             {
-                // This reads as "value differs from the current one", so PropertyChanged is raised
-                // only on a real change. The same test is used by the other bool setters.
-                if (!_isScanEnabled == value)
+                if (_isScanEnabled != value)
                 {
                     _isScanEnabled = value;
                     OnPropertyChanged(new PropertyChangedEventArgs(nameof(IsScanEnabled)));
@@ -105,7 +100,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
             }
             set
             {
-                if (!_isNfcScanRunning == value)
+                if (_isNfcScanRunning != value)
                 {
                     _isNfcScanRunning = value;
                     OnPropertyChanged(new PropertyChangedEventArgs(nameof(IsNfcScanRunning)));
@@ -121,7 +116,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
             }
             set
             {
-                if (!_flashlightEnabled == value)
+                if (_flashlightEnabled != value)
                 {
                     _flashlightEnabled = value;
                     OnPropertyChanged(new PropertyChangedEventArgs(nameof(FlashlightEnabled)));
@@ -368,7 +363,7 @@ namespace Tormenex.Mobile.Forms.ViewModels
                 if (Scene.AnalysisWebContentFileId.HasValue)
                 {
                     WebViewSource =
-                        $"http://127.0.0.1:59002/_appData/investigationPackages/4/{Scene.AnalysisWebContentFileId}_dir/index.html";
+                        $"http://127.0.0.1:{Constants.LocalHttpServerPort}/_appData/investigationPackages/{Constants.Backend.PackageFormatVersion}/{Scene.AnalysisWebContentFileId}_dir/index.html";
                 }
 
                 IsScanEnabled = true;
@@ -450,9 +445,9 @@ namespace Tormenex.Mobile.Forms.ViewModels
                         {
                             text = result.Text;
                         }
-                        else if (parameter is string text2)
+                        else if (parameter is string code)
                         {
-                            text = text2;
+                            text = code;
                         }
 
                         // Empty or whitespace-only codes are skipped without calling the game
@@ -600,8 +595,8 @@ namespace Tormenex.Mobile.Forms.ViewModels
                 // Each non-empty code returned by the listen is submitted in order. Because
                 // DataScanned runs on the main thread and is gated, codes that arrive while one is
                 // pending can be dropped.
-                var barcodeResults = await _nfcService.Listen(_ctsNfc.Token);
-                foreach (var text in barcodeResults)
+                var nfcTexts = await _nfcService.Listen(_ctsNfc.Token);
+                foreach (var text in nfcTexts)
                 {
                     if (!string.IsNullOrWhiteSpace(text))
                     {
